@@ -366,6 +366,10 @@ public class HorseGame:MonoBehaviour{
  /// </summary>
  public static HorseGame Instance;
  /// <summary>
+ /// Unity calls this once the first scene has loaded, so no scene has to hold the game's object.
+ /// </summary>
+ [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]static void Launch(){new GameObject("Podkova").AddComponent<HorseGame>();}
+ /// <summary>
  /// The order matters. The profile loads before the horse, which Initialize binds to it. The camera
  /// and its NaturalRendering exist before SetQuality, which reads them. Ambience exists before
  /// initialized is set, because Update writes its volume from then on. Weather is told whether a

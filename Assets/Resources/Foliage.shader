@@ -1,0 +1,9 @@
+Shader "Foliage"
+{
+    SubShader
+    {
+        Pass
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+Shader "HoofMud"
+{
+    SubShader
+    {
+        Pass
+        {
+        }
+    }
+}

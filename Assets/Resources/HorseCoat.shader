@@ -1,0 +1,9 @@
+Shader "HorseCoat"
+{
+    SubShader
+    {
+        Pass
+        {
+        }
+    }
+}

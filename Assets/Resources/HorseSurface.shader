@@ -1,0 +1,9 @@
+Shader "HorseSurface"
+{
+    SubShader
+    {
+        Pass
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+Shader "Meadow"
+{
+    SubShader
+    {
+        Pass
+        {
+        }
+    }
+}

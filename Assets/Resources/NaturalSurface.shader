@@ -1,0 +1,9 @@
+Shader "NaturalSurface"
+{
+    SubShader
+    {
+        Pass
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+Shader "NaturalWater"
+{
+    SubShader
+    {
+        Pass
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+Shader "Photographic"
+{
+    SubShader
+    {
+        Pass
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+Shader "RainDrop"
+{
+    SubShader
+    {
+        Pass
+        {
+        }
+    }
+}

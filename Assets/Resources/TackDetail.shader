@@ -1,0 +1,9 @@
+Shader "TackDetail"
+{
+    SubShader
+    {
+        Pass
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+Shader "WeatherSky"
+{
+    SubShader
+    {
+        Pass
+        {
+        }
+    }
+}

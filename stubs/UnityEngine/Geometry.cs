@@ -1,0 +1,163 @@
+/*
+ * Part of the stand-in for the Unity engine: Rect, RectOffset, Bounds (axis-aligned box) and Ray.
+ */
+using System;
+
+namespace UnityEngine
+{
+    public struct Rect : IEquatable<Rect>
+    {
+        float m_x, m_y, m_width, m_height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            m_x = x;
+            m_y = y;
+            m_width = width;
+            m_height = height;
+        }
+
+        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) =>
+            new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
+
+        public float x { get => m_x; set => m_x = value; }
+        public float y { get => m_y; set => m_y = value; }
+        public float width { get => m_width; set => m_width = value; }
+        public float height { get => m_height; set => m_height = value; }
+
+        public Vector2 center
+        {
+            get => new Vector2(m_x + m_width / 2f, m_y + m_height / 2f);
+            set { m_x = value.x - m_width / 2f; m_y = value.y - m_height / 2f; }
+        }
+
+        /// <summary>Setting xMin moves the left edge and keeps xMax (likewise for the other edges).</summary>
+        public float xMin
+        {
+            get => m_x;
+            set { float oldMax = xMax; m_x = value; m_width = oldMax - m_x; }
+        }
+
+        public float yMin
+        {
+            get => m_y;
+            set { float oldMax = yMax; m_y = value; m_height = oldMax - m_y; }
+        }
+
+        public float xMax
+        {
+            get => m_x + m_width;
+            set => m_width = value - m_x;
+        }
+
+        public float yMax
+        {
+            get => m_y + m_height;
+            set => m_height = value - m_y;
+        }
+
+        /// <summary>True when the point lies inside: min edges included, max edges excluded.</summary>
+        public bool Contains(Vector2 point) =>
+            point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+
+        public bool Contains(Vector3 point) => Contains(new Vector2(point.x, point.y));
+
+        public static bool operator ==(Rect a, Rect b) => a.Equals(b);
+        public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
+
+        public bool Equals(Rect other) =>
+            m_x.Equals(other.m_x) && m_y.Equals(other.m_y) && m_width.Equals(other.m_width) &&
+            m_height.Equals(other.m_height);
+        public override bool Equals(object other) => other is Rect r && Equals(r);
+        public override int GetHashCode() => HashCode.Combine(m_x, m_y, m_width, m_height);
+    }
+
+    /// <summary>Padding or margin of a GUI style, in pixels.</summary>
+    public class RectOffset
+    {
+        public int left;
+        public int right;
+        public int top;
+        public int bottom;
+
+        public RectOffset()
+        {
+        }
+
+        public RectOffset(int left, int right, int top, int bottom)
+        {
+            this.left = left;
+            this.right = right;
+            this.top = top;
+            this.bottom = bottom;
+        }
+    }
+
+    public struct Bounds : IEquatable<Bounds>
+    {
+        Vector3 m_center;
+        Vector3 m_extents;
+
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            m_center = center;
+            m_extents = size * 0.5f;
+        }
+
+        public Vector3 center { get => m_center; set => m_center = value; }
+        /// <summary>Half the size.</summary>
+        public Vector3 extents { get => m_extents; set => m_extents = value; }
+        public Vector3 size { get => m_extents * 2f; set => m_extents = value * 0.5f; }
+        public Vector3 min { get => m_center - m_extents; set => SetMinMax(value, max); }
+        public Vector3 max { get => m_center + m_extents; set => SetMinMax(min, value); }
+
+        public void SetMinMax(Vector3 min, Vector3 max)
+        {
+            m_extents = (max - min) * 0.5f;
+            m_center = min + m_extents;
+        }
+
+        /// <summary>Grows the box to include the point.</summary>
+        public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
+
+        /// <summary>Grows the box to include the other box.</summary>
+        public void Encapsulate(Bounds bounds)
+        {
+            Encapsulate(bounds.min);
+            Encapsulate(bounds.max);
+        }
+
+        /// <summary>True when the point is inside or on the box.</summary>
+        public bool Contains(Vector3 point)
+        {
+            Vector3 lo = min, hi = max;
+            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y &&
+                point.z >= lo.z && point.z <= hi.z;
+        }
+
+        public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
+        public static bool operator !=(Bounds a, Bounds b) => !(a == b);
+
+        public bool Equals(Bounds other) => m_center.Equals(other.m_center) && m_extents.Equals(other.m_extents);
+        public override bool Equals(object other) => other is Bounds b && Equals(b);
+        public override int GetHashCode() => HashCode.Combine(m_center, m_extents);
+    }
+
+    public struct Ray
+    {
+        Vector3 m_origin;
+        Vector3 m_direction;
+
+        /// <summary>A ray from origin; the direction is normalized.</summary>
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            m_origin = origin;
+            m_direction = direction.normalized;
+        }
+
+        public Vector3 origin { get => m_origin; set => m_origin = value; }
+        public Vector3 direction { get => m_direction; set => m_direction = value.normalized; }
+
+        public Vector3 GetPoint(float distance) => m_origin + m_direction * distance;
+    }
+}
