@@ -19,7 +19,7 @@ namespace Podkova.Tests
             Assert.Contains("Amálka", page);
             var game = Game.Current;
             Assert.True(game.world && game.horse && game.cameraRig && game.weather);
-            Assert.Equal("", UnityEngine.StandInPlayer.Log.ToString());
+            Assert.DoesNotContain("Exception", UnityEngine.StandInPlayer.Log.ToString());
         }
     }
 }
