@@ -30,14 +30,6 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>Reads interleaved samples from offsetSamples on, wrapping to the start of the clip.</summary>
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            var count = Math.Min(data.Length, this.data.Length);
-            for (var i = 0; i < count; i++) data[i] = this.data[(offsetSamples * channels + i) % this.data.Length];
-            return true;
-        }
-
         internal override Object Copy()
         {
             var copy = (AudioClip)base.Copy();

@@ -176,7 +176,6 @@ namespace UnityEngine
 
         public static void Log(object message) { sink(message?.ToString() ?? "Null"); }
         public static void LogWarning(object message) { sink("Warning: " + message); }
-        public static void LogError(object message) { sink("Error: " + message); }
         public static void LogException(Exception exception) { sink(exception.GetType().FullName + ": " + exception.Message + Environment.NewLine + exception.StackTrace); }
     }
 

@@ -68,9 +68,6 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
 
-        /// <summary>Lerp along the shorter way round the circle.</summary>
-        public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
-
         /// <summary>Where value lies between a and b, clamped to 0..1 (0 when a == b).</summary>
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
 
@@ -79,14 +76,6 @@ namespace UnityEngine
             if (Math.Abs(target - current) <= maxDelta)
                 return target;
             return current + Sign(target - current) * maxDelta;
-        }
-
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float delta = DeltaAngle(current, target);
-            if (-maxDelta < delta && delta < maxDelta)
-                return target;
-            return MoveTowards(current, current + delta, maxDelta);
         }
 
         /// <summary>The shortest difference from current to target in degrees, in -180..180.</summary>
@@ -115,10 +104,6 @@ namespace UnityEngine
             t = t * t * (3f - 2f * t);
             return to * t + from * (1f - t);
         }
-
-        /// <summary>True when the floats are equal up to a small relative tolerance.</summary>
-        public static bool Approximately(float a, float b) =>
-            Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
 
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime) =>
             SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);

@@ -18,6 +18,9 @@ namespace UnityEngine
 
         static State current = Seeded(0);
 
+        /// <summary>A new game in the same process starts from the same fixed seed again.</summary>
+        static Random() { Engine.Cleared += () => current = Seeded(0); }
+
         static State Seeded(int seed)
         {
             // Spread the seed over the four words (the Mersenne Twister initialisation recurrence);

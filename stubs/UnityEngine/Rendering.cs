@@ -105,8 +105,6 @@ namespace UnityEngine
         public int renderQueue { get { return queue >= 0 ? queue : 2000; } set { queue = value; } }
 
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
 
         /// <summary>True when the material holds a value of that name.</summary>
         public bool HasProperty(string name) { return floats.ContainsKey(name) || vectors.ContainsKey(name) || textures.ContainsKey(name); }
@@ -116,7 +114,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { vectors[name] = value; }
         public Color GetColor(string name) { return vectors.TryGetValue(name, out var value) ? (Color)value : Color.clear; }
         public void SetVector(string name, Vector4 value) { vectors[name] = value; }
-        public Vector4 GetVector(string name) { return vectors.TryGetValue(name, out var value) ? value : new Vector4(); }
         public void SetTexture(string name, Texture value) { textures[name] = value; }
         public Texture GetTexture(string name) { return textures.TryGetValue(name, out var value) ? value : null; }
 
@@ -150,7 +147,6 @@ namespace UnityEngine
 
         public bool enabled { get { return isEnabled; } set { isEnabled = value; } }
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
-        public bool receiveShadows = true;
 
         public Material sharedMaterial
         {
@@ -231,7 +227,6 @@ namespace UnityEngine
         Dictionary<int, float> blendWeights = new Dictionary<int, float>();
 
         public Mesh sharedMesh;
-        public Transform rootBone;
         public bool updateWhenOffscreen;
         public Transform[] bones
         {
@@ -241,7 +236,6 @@ namespace UnityEngine
 
         /// <summary>Weights are kept; no mesh is deformed.</summary>
         public void SetBlendShapeWeight(int index, float value) { blendWeights[index] = value; }
-        public float GetBlendShapeWeight(int index) { return blendWeights.TryGetValue(index, out var value) ? value : 0f; }
 
         /// <summary>The bind-pose mesh's box through the renderer's transform.</summary>
         internal override bool WorldBounds(out Bounds world)
@@ -461,7 +455,6 @@ namespace UnityEngine
         public float size = 1f;
 
         public void SetLODs(LOD[] levels) { lods = (LOD[])levels.Clone(); }
-        public LOD[] GetLODs() { return (LOD[])lods.Clone(); }
 
         /// <summary>Fits the reference point and size (largest world side over the largest scale) to the renderers.</summary>
         public void RecalculateBounds()

@@ -83,7 +83,6 @@ namespace UnityEngine
 
         /// <summary>Coordinates outside the texture repeat, as with the default wrap mode.</summary>
         public void SetPixel(int x, int y, Color color) { pixels[Index(x, y)] = Texel(color, HasAlpha); }
-        public Color GetPixel(int x, int y) { return pixels[Index(x, y)]; }
         public Color[] GetPixels() { return (Color[])pixels.Clone(); }
         public void SetPixels(Color[] colors)
         {
@@ -166,7 +165,6 @@ namespace UnityEngine
         internal override Color[] Buffer { get { return Pixels; } }
 
         public bool Create() { _ = Pixels; return true; }
-        public bool IsCreated() { return pixels != null; }
         public void Release() { pixels = null; }
 
         internal void Clear(Color color)

@@ -35,7 +35,6 @@ namespace UnityEngine
         public Vector3 localPosition { get { return localPositionValue; } set { localPositionValue = value; Invalidate(); } }
         public Quaternion localRotation { get { return localRotationValue; } set { localRotationValue = value; Invalidate(); } }
         public Vector3 localScale { get { return localScaleValue; } set { localScaleValue = value; Invalidate(); } }
-        public Vector3 localEulerAngles { get { return localRotationValue.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
         public Matrix4x4 localToWorldMatrix
         {
