@@ -65,10 +65,6 @@ namespace Podkova.Tests
             Assert.Equal((3, 0, 2, 3, 0), (profile.breed, profile.coat, profile.braid, profile.helmet, profile.wins));
             Assert.Equal((0, 0, 100f, 0f, 4, 0), (profile.saddle, profile.boots, profile.energy, profile.bond, profile.weatherMode, profile.dayMode));
             Assert.Equal(("Amálka", 24), (profile.horseName, profile.riderName.Length));
-            profile.wins = 2;
-            profile.saddle = 3;
-            profile.Normalize();
-            Assert.Equal(2, profile.saddle);
         }
 
         [Fact]

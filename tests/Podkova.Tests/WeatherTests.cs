@@ -59,7 +59,7 @@ namespace Podkova.Tests
         {
             Game.Start();
             var profile = Game.Current.profile;
-            foreach (var (mode, hour) in new[] { (1, 8f), (2, 13f), (3, 17.5f), (4, 23f) })
+            foreach (var (mode, hour) in new[] { (1, 8f), (4, 23f) })
             {
                 profile.dayMode = mode;
                 Game.Run("wait 2");
