@@ -250,13 +250,6 @@ namespace UnityEngine
             return vector - planeNormal * (Dot(vector, planeNormal) / sqr);
         }
 
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime) =>
-            SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime,
-            float maxSpeed) =>
-            SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-
         /// <summary>
         /// Critically damped spring towards target (Game Programming Gems 4, 1.10), with the speed
         /// limited to maxSpeed and no overshoot past the target.
