@@ -157,10 +157,14 @@ namespace UnityEngine
 
         static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
 
-        /// <summary>Presses a mouse button at the start, moves evenly to the end over the time given, then releases.</summary>
+        /// <summary>
+        /// Moves to the start, presses a mouse button there, moves evenly to the end over the time
+        /// given, then releases.
+        /// </summary>
         static void Drag(Vector2 from, Vector2 to, float seconds, int button)
         {
             Input.MoveTo(from);
+            Frames(1);
             Input.Button(button, true);
             Frames(1);
             var steps = FramesFor(seconds);
