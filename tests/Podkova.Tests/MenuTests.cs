@@ -124,13 +124,18 @@ namespace Podkova.Tests
         }
 
         [Fact]
-        public void RightDragTurnsTheView()
+        public void RightDragTurnsTheViewAndTheWheelZoomsWhileRiding()
         {
             Game.Start();
             Game.Run("wait 3");
             var before = Heading();
             Game.Run("drag 800 400 1000 400 1 right", "wait 3");
             Assert.InRange(Mathf.DeltaAngle(before, Heading()), 55, 69);
+            Game.Run("click Trénink", "click 24", "wait 3");
+            var far = Vector3.Distance(Game.Current.cameraRig.transform.position, Game.Current.horse.transform.position);
+            Game.Run("scroll 3", "wait 3");
+            var near = Vector3.Distance(Game.Current.cameraRig.transform.position, Game.Current.horse.transform.position);
+            Assert.InRange(near / far, .7f, .82f);
         }
 
         static float Heading()
