@@ -26,13 +26,20 @@ namespace UnityEngine
         public RenderTexture targetTexture;
         float aspectValue;
         bool aspectSet;
+        /// <summary>Every live camera, so Camera.main need not search the whole scene.</summary>
+        static readonly System.Collections.Generic.List<Camera> cameras = new System.Collections.Generic.List<Camera>();
+
+        static Camera() { Engine.Cleared += cameras.Clear; }
+
+        internal override void OnAttached() { cameras.Add(this); }
+        internal override void OnDestroyed() { cameras.Remove(this); }
 
         /// <summary>The first enabled camera tagged MainCamera on an active object.</summary>
         public static Camera main
         {
             get
             {
-                foreach (var camera in Engine.Live<Camera>()) if (camera.enabled && camera.gameObject.tag == "MainCamera") return camera;
+                foreach (var camera in cameras) if (camera.isActiveAndEnabled && camera.gameObject.tag == "MainCamera") return camera;
                 return null;
             }
         }

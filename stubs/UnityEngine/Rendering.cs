@@ -195,12 +195,10 @@ namespace UnityEngine
         /// <summary>The world box of a local box under a matrix.</summary>
         internal static Bounds Transformed(Bounds local, Matrix4x4 m)
         {
-            var e = local.extents;
-            var extents = new Vector3(
-                Mathf.Abs(m.m00) * e.x + Mathf.Abs(m.m01) * e.y + Mathf.Abs(m.m02) * e.z,
-                Mathf.Abs(m.m10) * e.x + Mathf.Abs(m.m11) * e.y + Mathf.Abs(m.m12) * e.z,
-                Mathf.Abs(m.m20) * e.x + Mathf.Abs(m.m21) * e.y + Mathf.Abs(m.m22) * e.z);
-            return new Bounds(m.MultiplyPoint3x4(local.center), extents * 2f);
+            Shapes.TransformBox(local.min, local.max, m, out var min, out var max);
+            var world = new Bounds();
+            world.SetMinMax(min, max);
+            return world;
         }
 
         internal override void CopyState()
