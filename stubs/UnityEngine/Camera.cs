@@ -24,8 +24,6 @@ namespace UnityEngine
         public DepthTextureMode depthTextureMode;
         public bool allowHDR = true;
         public RenderTexture targetTexture;
-        float aspectValue;
-        bool aspectSet;
         /// <summary>Every live camera, so Camera.main need not search the whole scene.</summary>
         static readonly System.Collections.Generic.List<Camera> cameras = new System.Collections.Generic.List<Camera>();
 
@@ -47,12 +45,8 @@ namespace UnityEngine
         internal int PixelWidth { get { return targetTexture ? targetTexture.width : Screen.width; } }
         internal int PixelHeight { get { return targetTexture ? targetTexture.height : Screen.height; } }
 
-        /// <summary>Width over height of the screen or target, unless set.</summary>
-        public float aspect
-        {
-            get { return aspectSet ? aspectValue : (float)PixelWidth / PixelHeight; }
-            set { aspectValue = value; aspectSet = true; }
-        }
+        /// <summary>Width over height of the screen or target.</summary>
+        public float aspect { get { return (float)PixelWidth / PixelHeight; } }
 
         /// <summary>Half the view's height at the given distance along the view direction.</summary>
         float HalfHeight(float distance) { return orthographic ? orthographicSize : distance * (float)System.Math.Tan(fieldOfView * .5f * Mathf.Deg2Rad); }

@@ -1,6 +1,6 @@
 /*
  * Part of the stand-in for the Unity engine: Color (floats, normally 0..1), Color32 (bytes) and
- * ColorUtility's HTML colour parsing.
+ * ColorUtility's parsing of #RRGGBB colours.
  */
 using System;
 using System.Globalization;
@@ -49,10 +49,7 @@ namespace UnityEngine
         public static Color LerpUnclamped(Color a, Color b, float t) => new Color(
             a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 
-        public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
-        public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
         public static Color operator *(Color a, float f) => new Color(a.r * f, a.g * f, a.b * f, a.a * f);
-        public static Color operator *(float f, Color a) => new Color(a.r * f, a.g * f, a.b * f, a.a * f);
 
         /// <summary>Approximate, as Vector4 equality.</summary>
         public static bool operator ==(Color a, Color b) => (Vector4)a == (Vector4)b;
@@ -86,55 +83,15 @@ namespace UnityEngine
 
     public static class ColorUtility
     {
-        static readonly (string name, uint rgba)[] Named =
-        {
-            ("red", 0xff0000ff), ("cyan", 0x00ffffff), ("blue", 0x0000ffff), ("darkblue", 0x0000a0ff),
-            ("lightblue", 0xadd8e6ff), ("purple", 0x800080ff), ("yellow", 0xffff00ff), ("lime", 0x00ff00ff),
-            ("fuchsia", 0xff00ffff), ("white", 0xffffffff), ("silver", 0xc0c0c0ff), ("grey", 0x808080ff),
-            ("black", 0x000000ff), ("orange", 0xffa500ff), ("brown", 0xa52a2aff), ("maroon", 0x800000ff),
-            ("green", 0x008000ff), ("olive", 0x808000ff), ("navy", 0x000080ff), ("teal", 0x008080ff),
-            ("aqua", 0x00ffffff), ("magenta", 0xff00ffff),
-        };
-
-        /// <summary>
-        /// Parses "#RGB", "#RGBA", "#RRGGBB", "#RRGGBBAA" (alpha 1 when left out) or a colour name;
-        /// returns false, with the colour left default, for anything else.
-        /// </summary>
+        /// <summary>Parses "#RRGGBB" (alpha 1); false, with the colour left default, for anything else.</summary>
         public static bool TryParseHtmlString(string htmlString, out Color color)
         {
             color = default;
-            if (string.IsNullOrEmpty(htmlString))
+            if (htmlString == null || htmlString.Length != 7 || htmlString[0] != '#' ||
+                !uint.TryParse(htmlString.Substring(1), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out uint v))
                 return false;
-            if (htmlString[0] != '#')
-            {
-                foreach (var (name, rgba) in Named)
-                {
-                    if (string.Equals(name, htmlString, StringComparison.OrdinalIgnoreCase))
-                    {
-                        color = FromRgba(rgba);
-                        return true;
-                    }
-                }
-                return false;
-            }
-            string hex = htmlString.Substring(1);
-            if (hex.Length == 3 || hex.Length == 4)
-            {
-                var wide = new System.Text.StringBuilder();
-                foreach (char c in hex)
-                    wide.Append(c).Append(c);
-                hex = wide.ToString();
-            }
-            if (hex.Length == 6)
-                hex += "ff";
-            if (hex.Length != 8 ||
-                !uint.TryParse(hex, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out uint value))
-                return false;
-            color = FromRgba(value);
+            color = new Color32((byte)(v >> 16), (byte)(v >> 8), (byte)v, 255);
             return true;
         }
-
-        static Color FromRgba(uint v) =>
-            new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
     }
 }

@@ -149,7 +149,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get { return unscaledTime; } }
-        public static int frameCount { get; private set; }
 
         internal static void Advance()
         {
@@ -157,7 +156,6 @@ namespace UnityEngine
             deltaTime = Mathf.Min(Frame * timeScale, maximumDeltaTime);
             time += deltaTime;
             unscaledTime += Frame;
-            frameCount++;
         }
 
         internal static void Reset()
@@ -165,7 +163,6 @@ namespace UnityEngine
             timeScale = 1f;
             maximumDeltaTime = 1f / 3f;
             deltaTime = unscaledDeltaTime = time = unscaledTime = 0f;
-            frameCount = 0;
         }
     }
 

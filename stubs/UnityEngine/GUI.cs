@@ -59,7 +59,7 @@ namespace UnityEngine
             static bool Near(Rect a, Rect b) { return Mathf.Abs(a.x - b.x) < .5f && Mathf.Abs(a.y - b.y) < .5f && Mathf.Abs(a.width - b.width) < .5f && Mathf.Abs(a.height - b.height) < .5f; }
         }
 
-        public static Color color = Color.white, backgroundColor = Color.white, contentColor = Color.white;
+        public static Color color = Color.white, backgroundColor = Color.white;
         public static bool enabled = true;
         public static Matrix4x4 matrix = Matrix4x4.identity;
         static readonly Stack<Vector2> scrollOffsets = new Stack<Vector2>();
@@ -73,7 +73,7 @@ namespace UnityEngine
         internal static void BeginFrame() { drawing = new List<Control>(); }
         internal static void BeginBehaviour()
         {
-            color = backgroundColor = contentColor = Color.white;
+            color = backgroundColor = Color.white;
             enabled = true;
             matrix = Matrix4x4.identity;
             scrollOffsets.Clear();

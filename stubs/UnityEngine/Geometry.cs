@@ -20,50 +20,19 @@ namespace UnityEngine
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) =>
             new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 
-        public float x { get => m_x; set => m_x = value; }
-        public float y { get => m_y; set => m_y = value; }
-        public float width { get => m_width; set => m_width = value; }
-        public float height { get => m_height; set => m_height = value; }
-
-        public Vector2 center
-        {
-            get => new Vector2(m_x + m_width / 2f, m_y + m_height / 2f);
-            set { m_x = value.x - m_width / 2f; m_y = value.y - m_height / 2f; }
-        }
-
-        /// <summary>Setting xMin moves the left edge and keeps xMax (likewise for the other edges).</summary>
-        public float xMin
-        {
-            get => m_x;
-            set { float oldMax = xMax; m_x = value; m_width = oldMax - m_x; }
-        }
-
-        public float yMin
-        {
-            get => m_y;
-            set { float oldMax = yMax; m_y = value; m_height = oldMax - m_y; }
-        }
-
-        public float xMax
-        {
-            get => m_x + m_width;
-            set => m_width = value - m_x;
-        }
-
-        public float yMax
-        {
-            get => m_y + m_height;
-            set => m_height = value - m_y;
-        }
+        public float x => m_x;
+        public float y => m_y;
+        public float width => m_width;
+        public float height => m_height;
+        public Vector2 center => new Vector2(m_x + m_width / 2f, m_y + m_height / 2f);
+        public float xMin => m_x;
+        public float yMin => m_y;
+        public float xMax => m_x + m_width;
+        public float yMax => m_y + m_height;
 
         /// <summary>True when the point lies inside: min edges included, max edges excluded.</summary>
         public bool Contains(Vector2 point) =>
             point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-
-        public bool Contains(Vector3 point) => Contains(new Vector2(point.x, point.y));
-
-        public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-        public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
 
         public bool Equals(Rect other) =>
             m_x.Equals(other.m_x) && m_y.Equals(other.m_y) && m_width.Equals(other.m_width) &&
@@ -104,12 +73,12 @@ namespace UnityEngine
             m_extents = size * 0.5f;
         }
 
-        public Vector3 center { get => m_center; set => m_center = value; }
+        public Vector3 center => m_center;
         /// <summary>Half the size.</summary>
-        public Vector3 extents { get => m_extents; set => m_extents = value; }
-        public Vector3 size { get => m_extents * 2f; set => m_extents = value * 0.5f; }
-        public Vector3 min { get => m_center - m_extents; set => SetMinMax(value, max); }
-        public Vector3 max { get => m_center + m_extents; set => SetMinMax(min, value); }
+        public Vector3 extents => m_extents;
+        public Vector3 size => m_extents * 2f;
+        public Vector3 min => m_center - m_extents;
+        public Vector3 max => m_center + m_extents;
 
         public void SetMinMax(Vector3 min, Vector3 max)
         {
@@ -126,17 +95,6 @@ namespace UnityEngine
             Encapsulate(bounds.min);
             Encapsulate(bounds.max);
         }
-
-        /// <summary>True when the point is inside or on the box.</summary>
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y &&
-                point.z >= lo.z && point.z <= hi.z;
-        }
-
-        public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
-        public static bool operator !=(Bounds a, Bounds b) => !(a == b);
 
         public bool Equals(Bounds other) => m_center.Equals(other.m_center) && m_extents.Equals(other.m_extents);
         public override bool Equals(object other) => other is Bounds b && Equals(b);
@@ -155,8 +113,7 @@ namespace UnityEngine
             m_direction = direction.normalized;
         }
 
-        public Vector3 origin { get => m_origin; set => m_origin = value; }
-        public Vector3 direction { get => m_direction; set => m_direction = value.normalized; }
-
+        public Vector3 origin => m_origin;
+        public Vector3 direction => m_direction;
     }
 }

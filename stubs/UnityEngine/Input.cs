@@ -7,14 +7,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    /// <summary>The keys the game and the README use, with Unity's values.</summary>
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift, RightControl, LeftControl
+        Escape = 27, Space = 32, Alpha1 = 49, Alpha2, Alpha3, Alpha4,
+        A = 97, D = 100, R = 114, S, W = 119, X,
+        UpArrow = 273, DownArrow, RightArrow, LeftArrow, F2 = 283, F12 = 293
     }
 
     public static class Input
@@ -32,11 +30,10 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return buttonsDown[button]; }
 
         /// <summary>"Mouse X" is the frame's mouse movement times the default sensitivity 0.1.</summary>
-        public static float GetAxis(string axis) { return axis == "Mouse X" ? mouseDelta.x * .1f : axis == "Mouse Y" ? mouseDelta.y * .1f : GetAxisRaw(axis); }
+        public static float GetAxis(string axis) { return axis == "Mouse X" ? mouseDelta.x * .1f : GetAxisRaw(axis); }
         public static float GetAxisRaw(string axis)
         {
             if (axis == "Horizontal") return (GetKey(KeyCode.D) || GetKey(KeyCode.RightArrow) ? 1f : 0f) - (GetKey(KeyCode.A) || GetKey(KeyCode.LeftArrow) ? 1f : 0f);
-            if (axis == "Vertical") return (GetKey(KeyCode.W) || GetKey(KeyCode.UpArrow) ? 1f : 0f) - (GetKey(KeyCode.S) || GetKey(KeyCode.DownArrow) ? 1f : 0f);
             throw new System.ArgumentException("Input Axis " + axis + " is not setup.");
         }
 

@@ -50,7 +50,7 @@ namespace UnityEngine
         public Vector3[] vertices { get { return (Vector3[])positions.Clone(); } set { SetPositions((Vector3[])value.Clone()); } }
         public Vector3[] normals { get { return (Vector3[])normalData.Clone(); } set { normalData = (Vector3[])value.Clone(); } }
         public Vector2[] uv { get { return UV(0); } set { uvData[0] = (Vector2[])value.Clone(); revision++; } }
-        public Color[] colors { get { return (Color[])colorData.Clone(); } set { colorData = (Color[])value.Clone(); } }
+        public Color[] colors { set { colorData = (Color[])value.Clone(); } }
         public int[] triangles { get { return (int[])indices.Clone(); } set { SetIndices((int[])value.Clone()); } }
         public BoneWeight[] boneWeights { get { return (BoneWeight[])weights.Clone(); } set { weights = (BoneWeight[])value.Clone(); } }
         public Matrix4x4[] bindposes { get { return (Matrix4x4[])binds.Clone(); } set { binds = (Matrix4x4[])value.Clone(); } }
@@ -207,8 +207,6 @@ namespace UnityEngine
                 case PrimitiveType.Sphere: builder.Rounded(0f); break;
                 case PrimitiveType.Capsule: builder.Rounded(.5f); break;
                 case PrimitiveType.Cylinder: builder.Cylinder(); break;
-                case PrimitiveType.Plane: builder.Plane(); break;
-                default: builder.Quad(); break;
             }
             var mesh = new Mesh { name = type.ToString() };
             mesh.positions = builder.v.ToArray();
@@ -315,23 +313,6 @@ namespace UnityEngine
                     }
                     for (var s = 0; s < segments; s++) Triangle(centre, centre + 1 + s, centre + 2 + s);
                 }
-            }
-
-            /// <summary>10×10 in xz facing up, 10×10 cells.</summary>
-            internal void Plane()
-            {
-                for (var z = 0; z <= 10; z++)
-                    for (var x = 0; x <= 10; x++) Vertex(new Vector3(x - 5, 0, z - 5), Vector3.up, new Vector2(x / 10f, z / 10f));
-                for (var z = 0; z < 10; z++)
-                    for (var x = 0; x < 10; x++) Quad(z * 11 + x, z * 11 + x + 1, z * 11 + x + 11, z * 11 + x + 12);
-            }
-
-            /// <summary>1×1 in xy, facing -z.</summary>
-            internal void Quad()
-            {
-                for (var y = 0; y < 2; y++)
-                    for (var x = 0; x < 2; x++) Vertex(new Vector3(x - .5f, y - .5f, 0), Vector3.back, new Vector2(x, y));
-                Quad(0, 1, 2, 3);
             }
         }
     }

@@ -11,9 +11,8 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube }
+    public enum RuntimeInitializeLoadType { AfterSceneLoad }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class DefaultExecutionOrderAttribute : Attribute
@@ -22,12 +21,11 @@ namespace UnityEngine
         public int order { get; }
     }
 
+    /// <summary>Marks a static method that the player calls once the scene has loaded.</summary>
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
-        public RuntimeInitializeOnLoadMethodAttribute() { }
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
-        public RuntimeInitializeLoadType loadType { get; }
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { }
     }
 
     public class Object
@@ -73,7 +71,6 @@ namespace UnityEngine
             foreach (var o in Engine.Live<T>()) return o;
             return null;
         }
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode mode) where T : Object { return new List<T>(Engine.Live<T>()).ToArray(); }
 
         /// <summary>A copy of a plain asset (mesh, material, texture); GameObjects go through CloneTree.</summary>
         internal virtual Object Copy()
@@ -94,7 +91,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public Transform transform { get; }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -117,7 +113,6 @@ namespace UnityEngine
             return asset;
         }
 
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return active; } }
         public bool activeInHierarchy { get { return active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 
@@ -182,7 +177,6 @@ namespace UnityEngine
                 case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
                 case PrimitiveType.Capsule:
                 case PrimitiveType.Cylinder: go.AddComponent<CapsuleCollider>(); break;
-                default: go.AddComponent<MeshCollider>().sharedMesh = go.GetComponent<MeshFilter>().sharedMesh; break;
             }
             return go;
         }
@@ -227,10 +221,8 @@ namespace UnityEngine
         public GameObject gameObject { get { return go; } }
         public Transform transform { get { return go.transform; } }
         public override string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
-        public string tag { get { return go.tag; } set { go.tag = value; } }
 
         public T GetComponent<T>() where T : class { return go.GetComponent<T>(); }
-        public T GetComponentInChildren<T>() where T : class { return go.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class { return go.GetComponentsInChildren<T>(includeInactive); }
 
         /// <summary>Called when the component joins its GameObject (after AddComponent or a clone).</summary>
@@ -333,41 +325,31 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    /// <summary>
-    /// A running coroutine: a stack of enumerators (a yielded IEnumerator runs nested) with the
-    /// scaled time it waits for.
-    /// </summary>
+    /// <summary>A running coroutine with the scaled time it waits for.</summary>
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
-        readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        readonly IEnumerator routine;
         float resumeAt;
-        Coroutine awaited;
         internal bool done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            stack.Push(routine);
+            this.routine = routine;
         }
 
-        internal bool Waiting { get { return Time.time < resumeAt || awaited != null && !awaited.done; } }
+        internal bool Waiting { get { return Time.time < resumeAt; } }
 
+        /// <summary>Runs to the next yield: null waits a frame, WaitForSeconds its scaled time.</summary>
         internal void Step()
         {
-            while (!done)
-            {
-                if (stack.Count == 0) { done = true; return; }
-                bool advanced;
-                try { advanced = stack.Peek().MoveNext(); }
-                catch (Exception error) { Debug.LogException(error); done = true; return; }
-                if (!advanced) { stack.Pop(); continue; }
-                var current = stack.Peek().Current;
-                if (current is IEnumerator nested) { stack.Push(nested); continue; }
-                if (current is WaitForSeconds wait) resumeAt = Time.time + wait.seconds;
-                else if (current is Coroutine other) awaited = other;
-                return;
-            }
+            if (done) return;
+            bool advanced;
+            try { advanced = routine.MoveNext(); }
+            catch (Exception error) { Debug.LogException(error); done = true; return; }
+            if (!advanced) done = true;
+            else if (routine.Current is WaitForSeconds wait) resumeAt = Time.time + wait.seconds;
         }
     }
 }

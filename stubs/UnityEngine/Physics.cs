@@ -18,7 +18,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
         /// <summary>The uv of a MeshCollider hit, interpolated over the triangle; zero for other colliders.</summary>
         public Vector2 textureCoord { get; internal set; }
     }
@@ -27,8 +26,6 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
         public const int AllLayers = ~0;
-        /// <summary>Unity's Physics.queriesHitTriggers default: UseGlobal queries see triggers.</summary>
-        const bool QueriesHitTriggers = true;
 
         static readonly List<Collider> colliders = new List<Collider>();
         static readonly List<Convex> pieces = new List<Convex>();
@@ -59,11 +56,10 @@ namespace UnityEngine
             c.slot = -1;
         }
 
-        static bool Eligible(Collider c, int layerMask, QueryTriggerInteraction query)
+        /// <summary>No collider here is a trigger, so the queries' trigger setting changes nothing.</summary>
+        static bool Eligible(Collider c, int layerMask)
         {
-            if (!c.enabled || c.destroyed || ((1 << c.gameObject.layer) & layerMask) == 0) return false;
-            if (c.isTrigger && (query == QueryTriggerInteraction.Ignore || query == QueryTriggerInteraction.UseGlobal && !QueriesHitTriggers)) return false;
-            return c.gameObject.activeInHierarchy;
+            return c.enabled && !c.destroyed && ((1 << c.gameObject.layer) & layerMask) != 0 && c.gameObject.activeInHierarchy;
         }
 
         /// <summary>World data is derived from the transforms at query time, so there is nothing to push.</summary>
@@ -81,7 +77,7 @@ namespace UnityEngine
             var best = maxDistance;
             foreach (var c in colliders)
             {
-                if (!Eligible(c, layerMask, queryTriggerInteraction)) continue;
+                if (!Eligible(c, layerMask)) continue;
                 c.Sync();
                 if (!Shapes.RayBox(ray.origin, ray.direction, c.min, c.max, best)) continue;
                 if (c.RayHit(ray.origin, ray.direction, best, out var hit)) { hitInfo = hit; best = hit.distance; found = true; }
@@ -108,7 +104,7 @@ namespace UnityEngine
             var best = maxDistance;
             foreach (var c in colliders)
             {
-                if (!Eligible(c, layerMask, queryTriggerInteraction)) continue;
+                if (!Eligible(c, layerMask)) continue;
                 c.Sync();
                 if (!Shapes.Overlap(c.min, c.max, min, max)) continue;
                 pieces.Clear();
@@ -136,7 +132,7 @@ namespace UnityEngine
             Vector3 min = Vector3.Min(start, end) - pad, max = Vector3.Max(start, end) + pad;
             foreach (var c in colliders)
             {
-                if (!Eligible(c, layerMask, queryTriggerInteraction)) continue;
+                if (!Eligible(c, layerMask)) continue;
                 c.Sync();
                 if (!Shapes.Overlap(c.min, c.max, min, max)) continue;
                 pieces.Clear();
@@ -156,7 +152,7 @@ namespace UnityEngine
             foreach (var c in colliders)
             {
                 if (count >= results.Length) break;
-                if (!Eligible(c, mask, queryTriggerInteraction)) continue;
+                if (!Eligible(c, mask)) continue;
                 c.Sync();
                 if (!Shapes.Overlap(c.min, c.max, min, max)) continue;
                 pieces.Clear();
@@ -175,7 +171,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         bool isEnabled = true, attached;
-        public bool isTrigger;
         /// <summary>Index in the physics registry, -1 when not registered.</summary>
         internal int slot = -1;
         bool stale = true;
@@ -184,17 +179,6 @@ namespace UnityEngine
         internal Vector3 min, max;
 
         public bool enabled { get { return isEnabled; } set { isEnabled = value; } }
-
-        /// <summary>The world-space bounding box; empty while disabled or inactive, as in Unity.</summary>
-        public Bounds bounds
-        {
-            get
-            {
-                if (!isEnabled || !gameObject.activeInHierarchy) return default;
-                Sync();
-                return new Bounds((min + max) * .5f, max - min);
-            }
-        }
 
         /// <summary>A ray against this collider alone (whatever its layer); false while disabled or inactive.</summary>
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -249,7 +233,6 @@ namespace UnityEngine
         Vector3 centerValue, sizeValue = Vector3.one;
         Convex box;
 
-        public Vector3 center { get { return centerValue; } set { centerValue = value; Changed(); } }
         public Vector3 size { get { return sizeValue; } set { sizeValue = value; Changed(); } }
 
         internal override void Fit(Mesh mesh) { centerValue = mesh.bounds.center; sizeValue = mesh.bounds.size; }
@@ -279,7 +262,6 @@ namespace UnityEngine
         Vector3 centerValue;
         float radiusValue = .5f;
 
-        public Vector3 center { get { return centerValue; } set { centerValue = value; Changed(); } }
         public float radius { get { return radiusValue; } set { radiusValue = value; Changed(); } }
 
         internal override void Fit(Mesh mesh)
@@ -307,13 +289,12 @@ namespace UnityEngine
         Convex shape;
         Vector3 centerValue;
         float radiusValue = .5f, heightValue = 2f;
+        /// <summary>The axis of the capsule: 0 x, 1 y, 2 z.</summary>
         int directionValue = 1;
 
         public Vector3 center { get { return centerValue; } set { centerValue = value; Changed(); } }
         public float radius { get { return radiusValue; } set { radiusValue = value; Changed(); } }
         public float height { get { return heightValue; } set { heightValue = value; Changed(); } }
-        /// <summary>The axis of the capsule: 0 x, 1 y, 2 z.</summary>
-        public int direction { get { return directionValue; } set { directionValue = value; Changed(); } }
 
         /// <summary>Along the mesh's longest side, as wide as the larger of the other two.</summary>
         internal override void Fit(Mesh mesh)

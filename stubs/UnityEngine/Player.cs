@@ -1,8 +1,8 @@
 /*
  * Part of the stand-in for the Unity player: starts a game by calling its
  * [RuntimeInitializeOnLoadMethod] methods (as Unity does after loading a scene), runs the frame loop
- * and carries out the typed commands of design.md. The Player exe and the tests drive the game
- * through this class alone.
+ * and carries out the typed commands that the README lists (show, click, type, press, wait and the
+ * rest). The Player exe and the tests drive the game through this class alone.
  */
 using System;
 using System.Collections.Generic;
@@ -35,7 +35,6 @@ namespace UnityEngine
                 foreach (var type in assembly.GetTypes())
                     foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         if (method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() != null) methods.Add(method);
-            methods.Sort((a, b) => b.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>().loadType.CompareTo(a.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>().loadType));
             Running = true;
             foreach (var method in methods) Engine.Invoke(() => method.Invoke(null, null));
             Frames(1);
@@ -80,10 +79,10 @@ namespace UnityEngine
             End();
         }
 
-        /// <summary>Runs frames until the game calls Application.Quit or the frame limit passes.</summary>
-        public static void RunToQuit(int maxFrames = int.MaxValue)
+        /// <summary>Runs frames until the game calls Application.Quit.</summary>
+        public static void RunToQuit()
         {
-            for (var i = 0; i < maxFrames && Running; i++) Frames(1);
+            while (Running) Frames(1);
         }
 
         static int FramesFor(float seconds) { return Math.Max(1, (int)Math.Round(seconds * 60f)); }

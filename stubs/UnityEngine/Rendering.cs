@@ -100,9 +100,8 @@ namespace UnityEngine
         public Vector2 mainTextureScale = Vector2.one;
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        /// <summary>The shader's queue (Geometry, 2000, for these blank shaders) unless set.</summary>
-        public int renderQueue { get { return queue >= 0 ? queue : 2000; } set { queue = value; } }
+        public Texture mainTexture { set { SetTexture("_MainTex", value); } }
+        public int renderQueue { set { queue = value; } }
 
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
 
@@ -115,7 +114,6 @@ namespace UnityEngine
         public Color GetColor(string name) { return vectors.TryGetValue(name, out var value) ? (Color)value : Color.clear; }
         public void SetVector(string name, Vector4 value) { vectors[name] = value; }
         public void SetTexture(string name, Texture value) { textures[name] = value; }
-        public Texture GetTexture(string name) { return textures.TryGetValue(name, out var value) ? value : null; }
 
         void CopyFrom(Material source)
         {
@@ -140,7 +138,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material[] materialArray = new Material[0];
-        Material instance;
         bool isEnabled = true;
 
         internal Renderer() { }
@@ -150,7 +147,6 @@ namespace UnityEngine
 
         public Material sharedMaterial
         {
-            get { return materialArray.Length > 0 ? materialArray[0] : null; }
             set
             {
                 if (materialArray.Length == 0) materialArray = new Material[1];
@@ -163,24 +159,7 @@ namespace UnityEngine
             set { materialArray = value == null ? new Material[0] : (Material[])value.Clone(); }
         }
 
-        /// <summary>The renderer's own copy of its first material, made on first access.</summary>
-        public Material material
-        {
-            get
-            {
-                var shared = sharedMaterial;
-                if (!shared || shared == instance) return shared;
-                instance = (Material)shared.Copy();
-                instance.name = shared.name + " (Instance)";
-                sharedMaterial = instance;
-                return instance;
-            }
-            set
-            {
-                sharedMaterial = value;
-                instance = value;
-            }
-        }
+        public Material material { set { sharedMaterial = value; } }
 
         /// <summary>The world-space box around what the renderer draws; empty at its position when nothing.</summary>
         public Bounds bounds { get { return WorldBounds(out var world) ? world : new Bounds(transform.position, Vector3.zero); } }
@@ -201,11 +180,7 @@ namespace UnityEngine
             return world;
         }
 
-        internal override void CopyState()
-        {
-            materialArray = (Material[])materialArray.Clone();
-            instance = null;
-        }
+        internal override void CopyState() { materialArray = (Material[])materialArray.Clone(); }
     }
 
     public class MeshRenderer : Renderer
@@ -421,7 +396,6 @@ namespace UnityEngine
     public static class Graphics
     {
         /// <summary>Copies the source's pixels into the destination (the material's effect is not applied).</summary>
-        public static void Blit(Texture source, RenderTexture dest) { Blit(source, dest, null); }
         public static void Blit(Texture source, RenderTexture dest, Material mat)
         {
             var from = source ? source.Buffer : null;
@@ -449,34 +423,10 @@ namespace UnityEngine
     {
         LOD[] lods = new LOD[0];
 
-        public Vector3 localReferencePoint;
-        public float size = 1f;
-
         public void SetLODs(LOD[] levels) { lods = (LOD[])levels.Clone(); }
 
-        /// <summary>Fits the reference point and size (largest world side over the largest scale) to the renderers.</summary>
-        public void RecalculateBounds()
-        {
-            var any = false;
-            var box = new Bounds();
-            foreach (var level in lods)
-            {
-                if (level.renderers == null) continue;
-                foreach (var r in level.renderers)
-                {
-                    if (!r) continue;
-                    if (any) box.Encapsulate(r.bounds);
-                    else box = r.bounds;
-                    any = true;
-                }
-            }
-            if (!any) return;
-            localReferencePoint = transform.InverseTransformPoint(box.center);
-            var scale = transform.lossyScale;
-            var largestScale = Mathf.Max(Mathf.Abs(scale.x), Mathf.Max(Mathf.Abs(scale.y), Mathf.Abs(scale.z)));
-            var s = box.size;
-            size = Mathf.Max(s.x, Mathf.Max(s.y, s.z)) / largestScale;
-        }
+        /// <summary>Nothing to fit: LOD culling belongs to the renderer.</summary>
+        public void RecalculateBounds() { }
 
         internal override void CopyState() { lods = (LOD[])lods.Clone(); }
     }

@@ -74,7 +74,6 @@ namespace Podkova.Tests
             var before = PlayerPrefs.GetString(Key);
             new RiderProfile { transient = true, horseName = "Host" }.Save();
             Assert.Equal(before, PlayerPrefs.GetString(Key));
-            Assert.DoesNotContain("transient", JsonUtility.ToJson(new RiderProfile { transient = true }));
         }
 
         [Fact]

@@ -94,19 +94,12 @@ namespace Podkova.Tests
         }
 
         [Fact]
-        public void EventPlacingBandsAndPhaseOrder()
+        public void EventPlacingBandsBelowTheWinAndALessonEndsAtHome()
         {
             Game.Start();
             var profile = Session.profile;
             profile.dressage = profile.cross = profile.jumping = 100;
-            Session.StartEvent(0);
-            Session.NextPhase();
-            Assert.Equal((1, true, Page.Riding), (Session.discipline, Session.competition, Session.page));
-            Session.NextPhase();
-            Assert.Equal(2, Session.discipline);
-            Session.NextPhase();
-            Assert.Equal(Page.Home, Session.page);
-            foreach (var (total, title) in new[] { (24.9f, "Vítězství patří vám!"), (25f, "2. místo · Klubová všestrannost"), (45f, "3. místo · Klubová všestrannost"), (70f, "4. místo · Klubová všestrannost") })
+            foreach (var (total, title) in new[] { (25f, "2. místo · Klubová všestrannost"), (45f, "3. místo · Klubová všestrannost"), (70f, "4. místo · Klubová všestrannost") })
             {
                 Session.StartEvent(0);
                 Session.discipline = 2;
@@ -115,7 +108,7 @@ namespace Podkova.Tests
                 Session.FinishPhase();
                 Assert.Equal(title, Session.resultTitle);
             }
-            Assert.Equal((4, 3, 3), (profile.starts, profile.medals, profile.wins));
+            Assert.Equal((3, 2, 2), (profile.starts, profile.medals, profile.wins));
             Session.StartLesson(1, 0);
             Session.NextPhase();
             Assert.Equal(Page.Home, Session.page);

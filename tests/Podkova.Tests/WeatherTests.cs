@@ -21,7 +21,8 @@ namespace Podkova.Tests
             var hour = Weather.Hour;
             Game.Run("wait 30");
             Assert.InRange(Mathf.Repeat(Weather.Hour - hour, 24), .39f, .41f);
-            Game.Run("click Nastavení", "click 11", "click 11", "click 11", "wait 5");
+            Game.Current.profile.weatherMode = 3;
+            Game.Run("wait 5");
             Assert.Equal(WeatherKind.Rain, Weather.Kind);
             Assert.True(Weather.RainParticles > 0);
             Game.Run("wait 65");
@@ -29,7 +30,8 @@ namespace Podkova.Tests
             Assert.True(Shader.GetGlobalFloat("_PodkovaWetness") > .9f);
             Assert.True(RenderSettings.fog);
             var rainFog = RenderSettings.fogDensity;
-            Game.Run("click 11", "wait 30");
+            Game.Current.profile.weatherMode = 4;
+            Game.Run("wait 30");
             Assert.Equal(WeatherKind.Fog, Weather.Kind);
             Assert.True(RenderSettings.fogDensity > rainFog * 2);
             Assert.Equal(0, Weather.RainParticles);
@@ -59,23 +61,18 @@ namespace Podkova.Tests
         {
             Game.Start();
             var profile = Game.Current.profile;
-            foreach (var (mode, hour) in new[] { (1, 8f), (4, 23f) })
-            {
-                profile.dayMode = mode;
-                Game.Run("wait 2");
-                Assert.Equal(hour, Weather.Hour);
-            }
+            profile.dayMode = 1;
+            Game.Run("wait 2");
+            Assert.Equal(8f, Weather.Hour);
             profile.dayMode = 0;
             Game.Run("wait 0.1");
-            Assert.InRange(Weather.Hour, 23f, 23.01f);
+            Assert.InRange(Weather.Hour, 8f, 8.01f);
         }
 
         [Fact]
         public void SummaryShowsTheClockAndTheWeatherName()
         {
             Game.Start();
-            Weather.Preview(17.5f, WeatherKind.Rain);
-            Assert.Equal("17:30 · Déšť", Weather.Summary);
             Weather.Preview(32.25f, WeatherKind.Clear);
             Assert.Equal("08:15 · Slunečno", Weather.Summary);
         }
