@@ -18,7 +18,6 @@ namespace UnityEngine
     public sealed class ParticleSystem : Component
     {
         /// <summary>A constant value where Unity takes a curve or a range; only constants are used.</summary>
-        /// <summary>A constant value where Unity takes a curve or a range; only constants are used.</summary>
         public struct MinMaxCurve
         {
             public MinMaxCurve(float constant) { this.constant = constant; }
