@@ -397,9 +397,8 @@ namespace Podkova{
     if(waterJump)gate.jump=false;
     if(gate.jump)BuildJump(gate,discipline==1,i);
     // The ring is drawn in the gate's local space, with 48 points just above the ground. Dressage
-    // rings use the tier's radius and all others 2.2. Each ring creates its own Sprites/Default
-    // material.
-    var ring=new GameObject("Vodicí kruh").AddComponent<LineRenderer>();ring.transform.SetParent(gate.root.transform,false);ring.useWorldSpace=false;ring.loop=true;ring.positionCount=48;ring.widthMultiplier=.065f;ring.sharedMaterial=new Material(Shader.Find("Sprites/Default"));for(int s=0;s<48;s++){float a=s*Mathf.PI*2/48,r=discipline==0?gate.radius:2.2f;ring.SetPosition(s,new Vector3(Mathf.Sin(a)*r,.08f,Mathf.Cos(a)*r));}gate.ring=ring;
+    // rings use the tier's radius and all others 2.2. All rings share the guide line's material.
+    var ring=new GameObject("Vodicí kruh").AddComponent<LineRenderer>();ring.transform.SetParent(gate.root.transform,false);ring.useWorldSpace=false;ring.loop=true;ring.positionCount=48;ring.widthMultiplier=.065f;ring.sharedMaterial=LineMaterial;for(int s=0;s<48;s++){float a=s*Mathf.PI*2/48,r=discipline==0?gate.radius:2.2f;ring.SetPosition(s,new Vector3(Mathf.Sin(a)*r,.08f,Mathf.Cos(a)*r));}gate.ring=ring;
     // The number floats 1.1 above a jump's top rail, or at 1.3 otherwise, and turns toward the
     // camera.
     Label((i+1).ToString(),new Vector3(0,gate.jump?gate.height+1.1f:1.3f,0),.52f,new Color(1,.84f,.45f),gate.root.transform,180).gameObject.AddComponent<FaceCamera>();
@@ -407,8 +406,8 @@ namespace Podkova{
    }CourseTime+=discipline==0?20:12;Highlight(0);}
   void BuildJump(CourseGate g,bool natural,int index){
    // The standards sit at ±width/2. Natural ones are thinner wood, and only painted ones get feet.
-   // The left flag is cream and the right gets a new red material on each call.
-   var root=g.root.transform;foreach(int sign in new[]{-1,1}){float x=sign*g.width*.5f;Shape("Stojan",PrimitiveType.Cube,new Vector3(x,.7f,0),new Vector3(natural?.14f:.27f,1.4f,.2f),natural?wood:cream,root);Shape("Vlajka",PrimitiveType.Cube,new Vector3(x,1.5f,0),new Vector3(.32f,.25f,.035f),sign<0?cream:Mat("Červená vlajka",Catalog.Hex("#923e35")),root);if(!natural)Shape("Patka",PrimitiveType.Cube,new Vector3(x,.08f,0),new Vector3(.8f,.16f,1),cream,root);}
+   // The left flag is cream and the right red.
+   var root=g.root.transform;foreach(int sign in new[]{-1,1}){float x=sign*g.width*.5f;Shape("Stojan",PrimitiveType.Cube,new Vector3(x,.7f,0),new Vector3(natural?.14f:.27f,1.4f,.2f),natural?wood:cream,root);Shape("Vlajka",PrimitiveType.Cube,new Vector3(x,1.5f,0),new Vector3(.32f,.25f,.035f),sign<0?cream:CourseMat("Červená vlajka",Catalog.Hex("#923e35")),root);if(!natural)Shape("Patka",PrimitiveType.Cube,new Vector3(x,.08f,0),new Vector3(.8f,.16f,1),cream,root);}
    // Natural jumps get a log whose top sits near the gate height. Painted jumps get up to three
    // rails, 0.23 apart, each split into eight alternating segments. Rails below 0.15 are skipped.
    if(natural){
@@ -418,10 +417,10 @@ namespace Podkova{
    }else{for(int row=0;row<3;row++){float h=g.height-row*.23f;if(h<.15f)continue;for(int i=0;i<8;i++){float x=-g.width*.5f+i*g.width/8;Beam("Barevná bariéra",new Vector3(x,h,0),new Vector3(x+g.width/8,h,0),.055f,(i+row)%2==0?cream:CatalogPad(index),root);}}}
   }
   /// <summary>
-  /// Index parity picks one of two colours. A new material is made on every call, so every rail
-  /// segment gets its own.
+  /// Index parity picks one of two colours. Each index's material is made once and reused by every
+  /// rail segment of every course.
   /// </summary>
-  Material CatalogPad(int i)=>Mat("Bariéra"+i,i%2==0?Catalog.Hex("#31566a"):Catalog.Hex("#735143"));
+  Material CatalogPad(int i)=>CourseMat("Bariéra"+i,i%2==0?Catalog.Hex("#31566a"):Catalog.Hex("#735143"));
   /// <summary>
   /// The current gate is gold, earlier ones a faded green and later ones a faded pale tone.
   /// Dressage shows only the current gate's ring and labels. An index equal to gates.Count marks
@@ -554,6 +553,16 @@ namespace Podkova{
   /// courseRoot.
   /// </summary>
   LineRenderer dressageRoute;
+  /// <summary>
+  /// Made once, so the guide line and the rings of every course share it; Highlight only sets
+  /// their colours.
+  /// </summary>
+  Material lineMaterial;Material LineMaterial=>lineMaterial?lineMaterial:lineMaterial=new Material(Shader.Find("Sprites/Default"));
+  /// <summary>
+  /// Course materials by name, made once so that rebuilt courses reuse them.
+  /// </summary>
+  readonly Dictionary<string,Material>courseMaterials=new();
+  Material CourseMat(string name,Color color)=>courseMaterials.TryGetValue(name,out var m)?m:courseMaterials[name]=Mat(name,color);
   void UpdateDressageRoute(int index)
   {
    // The line is hidden at once, since Destroy waits for the end of the frame.
@@ -565,7 +574,7 @@ namespace Podkova{
    var g=new GameObject("Aktuální drezurní cesta");g.transform.SetParent(courseRoot,false);dressageRoute=g.AddComponent<LineRenderer>();
    // Both ends are lifted 0.09 above the gate positions so the line clears the ground.
    dressageRoute.positionCount=2;dressageRoute.SetPosition(0,from+Vector3.up*.09f);dressageRoute.SetPosition(1,target+Vector3.up*.09f);
-   dressageRoute.widthMultiplier=.18f;dressageRoute.sharedMaterial=new Material(Shader.Find("Sprites/Default"));dressageRoute.startColor=dressageRoute.endColor=new Color(.72f,.91f,.72f,.8f);
+   dressageRoute.widthMultiplier=.18f;dressageRoute.sharedMaterial=LineMaterial;dressageRoute.startColor=dressageRoute.endColor=new Color(.72f,.91f,.72f,.8f);
   }
  }
 }

@@ -38,7 +38,7 @@ namespace Podkova {
     /// </summary>
     private Animation animationPlayer;
     /// <summary>
-    /// These are recreated on every ApplyLook. PrepareFittedMaterials sets leather, padMat and
+    /// These are set again on every ApplyLook. PrepareFittedMaterials sets leather, padMat and
     /// bootMat first; BuildTack then replaces them when the model has no fitted tack.
     /// </summary>
     private Material leather, padMat, maneMat, styledManeMat, skinMat, jacketMat, trouserMat, bootMat, helmetMat;
@@ -155,6 +155,10 @@ namespace Podkova {
     /// Materials for War-prefixed surfaces, cached by part name and colour choice.
     /// </summary>
     private readonly Dictionary<string, Material> warSurfaces = new Dictionary<string, Material>();
+    /// <summary>
+    /// Materials made by Material, by name.
+    /// </summary>
+    private readonly Dictionary<string, Material> looks = new Dictionary<string, Material>();
 
     /// <summary>
     /// True when the loaded model has any Fitted-prefixed child. BuildTack then builds no
@@ -240,15 +244,16 @@ namespace Podkova {
     /// <summary>
     /// Builds a material whose shader depends on its name: cloth and tack names use TackDetail,
     /// everything else uses Standard, and cloth also sets _Fabric to 1. ApplyLook later matches
-    /// renderers by these names, so renaming a call changes which slots get replaced.
+    /// renderers by these names, so renaming a call changes which slots get replaced. One material
+    /// is made per name and recoloured on every call, so repeated ApplyLook calls reuse it.
     /// </summary>
     Material Material(string name, Color color, float smooth = .3f) {
       bool cloth = name.Contains("Pad") || name.Contains("jacket") || name.Contains("breeches") || name.Contains("Lining");
       bool tackMaterial = cloth ||
         (name.StartsWith("Equip") && !name.Contains("Hair")) || name.Contains("boots") || name.Contains("helmet") || name.Contains("kůže") || name.Contains("Uzdečka");
-      var m = new Material(tackMaterial ? Resources.Load<Shader>("TackDetail") : Shader.Find("Standard")) {
-        name = name,color = color,enableInstancing = true};
-      m.SetFloat("_Glossiness", smooth);
+      if (!looks.TryGetValue(name, out var m)) looks[name] = m = new Material(tackMaterial ? Resources.Load<Shader>("TackDetail") : Shader.Find("Standard")) {
+        name = name,enableInstancing = true};
+      m.color = color; m.SetFloat("_Glossiness", smooth);
       if (cloth) m.SetFloat("_Fabric", 1);
       return m;
     }
@@ -343,7 +348,7 @@ namespace Podkova {
       foreach (var attachment in boneAttachments) if (attachment) Destroy(attachment);
       // BuildTack must come before BuildRider: the rein lines made for an imported rider are
       // parented to tack.
-      boneAttachments.Clear(); if (tack) Destroy(tack); if (rider) Destroy(rider); BuildTack(); BuildRider();
+      boneAttachments.Clear(); if (tack) Destroy(tack); if (rider) Destroy(rider); BuildTack(); BuildRider(); riderHome = rider.transform.localPosition;
       // The new rider and the blend shapes start from defaults, so the mount state is applied
       // again. The dirt mask is likewise reapplied to the new materials.
       SetMounted(mounted);
@@ -471,8 +476,10 @@ namespace Podkova {
       obj.transform.SetParent(bone, false); obj.transform.localPosition = local.GetColumn(3); obj.transform.localRotation = local.rotation; obj.transform.localScale = local.lossyScale;
     }
 
+    Mesh padMesh;
     /// <summary>
-    /// A pad mesh draped over the back as a half cylinder, with edging along its border.
+    /// A pad mesh draped over the back as a half cylinder, with edging along its border. The mesh is
+    /// the same on every call, so it is made once.
     /// </summary>
     void SaddlePad() {
       // An 11 × 21 vertex grid. Each column is an angle from -90° to +90° around the back; each
@@ -490,7 +497,7 @@ namespace Podkova {
           // Two triangles per grid cell, 10 × 20 × 2 = 400 in all.
           if (r < rows-1 && c < columns-1) triangles.AddRange(new[]{i,i+columns,i+1,i+1,i+columns,i+columns+1});
         }
-      var mesh = new Mesh { vertices = vertices, uv = uv, triangles = triangles.ToArray() };
+      var mesh = padMesh ? padMesh : padMesh = new Mesh { vertices = vertices, uv = uv, triangles = triangles.ToArray() };
       mesh.RecalculateNormals();
       var pad = new GameObject("Tvarovaná podsedlová dečka"); pad.transform.SetParent(tack.transform, false);
       pad.AddComponent<MeshFilter>().sharedMesh = mesh; pad.AddComponent<MeshRenderer>().sharedMaterial = padMat;
@@ -801,9 +808,9 @@ namespace Podkova {
     public void SetDrivingSeat(Transform seat) {
       drivingSeat = seat;
       if (!seat) {
-        // Leaving the seat parents the rider back under the model at unit scale; LateUpdate then
-        // moves it onto the saddle seat.
-        if (rider) { rider.transform.SetParent(visual.transform,false); rider.transform.localScale = Vector3.one; }
+        // Leaving the seat parents the rider back under the model where BuildRider placed it, at
+        // unit scale; LateUpdate then moves it onto the saddle seat when the model has one.
+        if (rider) { rider.transform.SetParent(visual.transform,false); rider.transform.localPosition = riderHome; rider.transform.localScale = Vector3.one; }
         foreach (var renderer in drivingHidden) if (renderer) renderer.enabled = true;
         drivingHidden.Clear();
       }
@@ -886,6 +893,10 @@ namespace Podkova {
     /// </summary>
     readonly List<Renderer> drivingHidden = new List<Renderer>(); readonly LineRenderer[] reins = new LineRenderer[2];
     readonly Transform[] reinBits = new Transform[2], reinHands = new Transform[2], reinRests = new Transform[2]; LineRenderer reinLoop;
+    /// <summary>
+    /// The rider's local position as BuildRider placed it; leaving the driving seat restores it.
+    /// </summary>
+    Vector3 riderHome;
     /// <summary>
     /// Finds the seat and rein bones on the horse, assigns each rider hand to a side by its x
     /// position, creates the reins and registers the rider clips. Only the imported-rider path

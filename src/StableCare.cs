@@ -31,6 +31,10 @@ namespace Podkova
 		/// </summary>
 		private readonly List<Renderer> hiddenTack=new List<Renderer>();
 		private readonly List<Renderer> closeOccluders=new List<Renderer>();
+		/// <summary>
+		/// Meshes and materials CreateHoof made for the overlay and the pick; Lower destroys them.
+		/// </summary>
+		private readonly List<Object> hoofAssets=new List<Object>();
 		private MeshCollider bodyCollider;
 		private MeshCollider soleCollider;
 		private SkinnedMeshRenderer bodyRenderer;
@@ -337,6 +341,7 @@ namespace Podkova
 			if(hoofDetail)Object.Destroy(hoofDetail);if(pick)Object.Destroy(pick);
 			if(careLight)Object.Destroy(careLight.gameObject);
 			if(hoofDirt)Object.Destroy(hoofDirt);picking=false;
+			foreach(var asset in hoofAssets)Object.Destroy(asset);hoofAssets.Clear();
 		}
 		private void CreateHoof()
 		{
@@ -391,7 +396,7 @@ namespace Podkova
 				// Two triangles per grid cell; row stride is 9, so a-10 is the diagonal neighbour.
 				if(y>0&&x>0){int a=y*9+x;frogTriangles.AddRange(new[]{a-10,a,a-1,a-10,a-9,a});}
 			}
-			var frogMesh=new Mesh();frogMesh.SetVertices(frogVertices);frogMesh.SetTriangles(frogTriangles,0);frogMesh.RecalculateNormals();var frogObject=new GameObject("Anatomická střelka");frogObject.transform.SetParent(root,false);frogObject.AddComponent<MeshFilter>().sharedMesh=frogMesh;frogObject.AddComponent<MeshRenderer>().sharedMaterial=frog;foreach(int side in new[]{-1,1})Shape("Patkový polštář",PrimitiveType.Sphere,new Vector3(side*.075f,.26f,-.025f),new Vector3(.13f,.17f,.075f),frog,root);
+			var frogMesh=new Mesh();frogMesh.SetVertices(frogVertices);frogMesh.SetTriangles(frogTriangles,0);frogMesh.RecalculateNormals();var frogObject=new GameObject("Anatomická střelka");frogObject.transform.SetParent(root,false);frogObject.AddComponent<MeshFilter>().sharedMesh=frogMesh;frogObject.AddComponent<MeshRenderer>().sharedMaterial=frog;hoofAssets.Add(frogMesh);foreach(int side in new[]{-1,1})Shape("Patkový polštář",PrimitiveType.Sphere,new Vector3(side*.075f,.26f,-.025f),new Vector3(.13f,.17f,.075f),frog,root);
 			}
 			
 			// Mud lies only inside the round a^2+b^2<0.76 and outside the frog. It scales with
@@ -408,6 +413,7 @@ namespace Podkova
 			// Simple held hoof tool.
 			pick=new GameObject("Kopytní háček v ruce");var wood=Mat("Rukojeť háčku",Catalog.Hex("#784f30"),.15f);Shape("Rukojeť",PrimitiveType.Capsule,new Vector3(.04f,.065f,0),new Vector3(.022f,.07f,.022f),wood,pick.transform);
 			var steel=Mat("Ocel háčku",Catalog.Hex("#939c9a"),.7f);Countryside.Beam("Dřík háčku",new Vector3(.04f,.02f,0),new Vector3(.01f,-.045f,0),.003f,steel,pick.transform);Countryside.Beam("Zahnutá špička",new Vector3(.01f,-.045f,0),Vector3.zero,.003f,steel,pick.transform);pick.SetActive(false);
+			hoofAssets.AddRange(new Object[]{wall,sole,frog,line,sideMesh,dirtMaterial,wood,steel});
 			// Layer 9 matches the light's culling mask below, so the extra light affects only the
 			// overlay and the pick.
 			foreach(var tr in hoofDetail.GetComponentsInChildren<Transform>())tr.gameObject.layer=9;foreach(var tr in pick.GetComponentsInChildren<Transform>())tr.gameObject.layer=9;
@@ -489,8 +495,9 @@ namespace Podkova
 				if(Vector3.Dot(normal,(game.cameraRig.transform.position-point).normalized)<.45f)continue;
 				// The first call starts the stroke and the second, 30 pixels further, erases. This
 				// changes the real coat mask and profile, and returns true at the first vertex
-				// where dirt was removed.
-				Brush(ray,true,new Vector2(900,420));Brush(ray,true,new Vector2(930,420));if(LastRemoved>0)return true;
+				// where dirt was removed. LastRemoved is reset so a value left from brushing cannot
+				// pass the test.
+				LastRemoved=0;Brush(ray,true,new Vector2(900,420));Brush(ray,true,new Vector2(930,420));if(LastRemoved>0)return true;
 			}
 			return false;
 		}
