@@ -53,14 +53,14 @@ namespace Podkova{
    // 101° at tier 3. DynamicGI.UpdateEnvironment refreshes ambient lighting after these changes.
    RenderSettings.fogColor=tier<0?new Color(.65f,.73f,.73f):new[]{Catalog.Hex("#aebfc0"),Catalog.Hex("#c5bca8"),Catalog.Hex("#b0cbd5"),Catalog.Hex("#a9b7c6")}[tier];RenderSettings.fogDensity=tier==3?.0026f:.0037f;RenderSettings.ambientSkyColor=tier==1?new Color(.76f,.67f,.55f):new Color(.65f,.72f,.81f);if(RenderSettings.sun){RenderSettings.sun.color=tier==1?new Color(1,.87f,.7f):new Color(1,.96f,.88f);RenderSettings.sun.transform.rotation=Quaternion.Euler(tier==1?26:39,(float)-38-tier*17,0);}if(RenderSettings.skybox)RenderSettings.skybox.SetFloat("_Rotation",65+tier*12);DynamicGI.UpdateEnvironment();}
   /// <summary>
-  /// fx and fz are 0 inside rectangles around the two arena centres, (-60,-45) and (65,-35), and
+  /// The arena factors are 0 inside rectangles around the arena centres (-60,-45) and (65,-35), and
   /// rise smoothly to 1 within 22 units outside them. Multiplying by both pins the arenas to height
   /// 0; for example, at (-60,-45) max(-22,-38)/22 clamps to 0. The base terrain is 1 plus Perlin
   /// noise up to 3.2 plus a ±1.5 wave. Tier 3 adds three Gaussian hills, and tier 2 sinks toward -2
   /// between x=145 and x=180 for the coast. The final lerp holds a height of exactly 2 inside an
   /// ellipse around (18,108), where p&lt;0.65, for the water crossing.
   /// </summary>
-  static float VenueHeight(float x,float z,int tier){float fx=Mathf.SmoothStep(0,1,Mathf.Clamp01((Mathf.Max(Mathf.Abs(x+60)-22,Mathf.Abs(z+45)-38))/22));float fz=Mathf.SmoothStep(0,1,Mathf.Clamp01((Mathf.Max(Mathf.Abs(x-65)-36,Mathf.Abs(z+35)-49))/22));float nz=Mathf.PerlinNoise(x*.012f+37+tier*13,z*.012f+26)*3.2f;float h=1+nz+Mathf.Sin(x*.021f+tier)*Mathf.Cos(z*.018f)*1.5f;if(tier==3)h+=Hill(x,z,-150,140,65,40)+Hill(x,z,175,170,60,48)+Hill(x,z,-170,-135,60,32);if(tier==2)h=Mathf.Lerp(h,-2,Mathf.SmoothStep(0,1,Mathf.Clamp01((x-145)/35)));h*=fx*fz;float p=new Vector2((x-18)/16,(z-108)/12).magnitude;return Mathf.Lerp(2,h,Mathf.SmoothStep(0,1,Mathf.Clamp01((p-.65f)/.55f)));}
+  static float VenueHeight(float x,float z,int tier){float dressageArena=Mathf.SmoothStep(0,1,Mathf.Clamp01((Mathf.Max(Mathf.Abs(x+60)-22,Mathf.Abs(z+45)-38))/22));float jumpingArena=Mathf.SmoothStep(0,1,Mathf.Clamp01((Mathf.Max(Mathf.Abs(x-65)-36,Mathf.Abs(z+35)-49))/22));float nz=Mathf.PerlinNoise(x*.012f+37+tier*13,z*.012f+26)*3.2f;float h=1+nz+Mathf.Sin(x*.021f+tier)*Mathf.Cos(z*.018f)*1.5f;if(tier==3)h+=Hill(x,z,-150,140,65,40)+Hill(x,z,175,170,60,48)+Hill(x,z,-170,-135,60,32);if(tier==2)h=Mathf.Lerp(h,-2,Mathf.SmoothStep(0,1,Mathf.Clamp01((x-145)/35)));h*=dressageArena*jumpingArena;float p=new Vector2((x-18)/16,(z-108)/12).magnitude;return Mathf.Lerp(2,h,Mathf.SmoothStep(0,1,Mathf.Clamp01((p-.65f)/.55f)));}
   /// <summary>
   /// Random.state is saved here and restored at the end. The fixed seed, 8123 + tier*417, therefore
   /// gives the same layout each time without disturbing any other random sequence. The root is
@@ -172,21 +172,21 @@ namespace Podkova{
     +Hill(x,z,-88,105,42,13)+Hill(x,z,154,139,47,18)+Hill(x,z,-137,-104,51,12)+Hill(x,z,162,-107,56,15)+Mathf.PerlinNoise(x*.071f+7,z*.071f+31)*.65f;
    // A circular flat zone around (-3,-6), radius 30, blending out over 24 units. This is the yard
    // and stable area.
-   float fx=Mathf.SmoothStep(0,1,Mathf.Clamp01((new Vector2(x+3,z+6).magnitude-30)/24));
+   float yard=Mathf.SmoothStep(0,1,Mathf.Clamp01((new Vector2(x+3,z+6).magnitude-30)/24));
    // The dressage arena rectangle, with half-sizes 21×37 around (-60,-45).
-   float fz=Mathf.SmoothStep(0,1,Mathf.Clamp01((Mathf.Max(Mathf.Abs(x+60)-21,Mathf.Abs(z+45)-37))/24));
+   float dressageArena=Mathf.SmoothStep(0,1,Mathf.Clamp01((Mathf.Max(Mathf.Abs(x+60)-21,Mathf.Abs(z+45)-37))/24));
    // The jumping arena rectangle, with half-sizes 35×48 around (65,-35).
-   float pz=Mathf.SmoothStep(0,1,Mathf.Clamp01((Mathf.Max(Mathf.Abs(x-65)-35,Mathf.Abs(z+35)-48))/24));
+   float jumpingArena=Mathf.SmoothStep(0,1,Mathf.Clamp01((Mathf.Max(Mathf.Abs(x-65)-35,Mathf.Abs(z+35)-48))/24));
    // Around the house at (-19,19).
-   float area=Mathf.SmoothStep(0,1,Mathf.Clamp01((Mathf.Max(Mathf.Abs(x+19)-10,Mathf.Abs(z-19)-8))/20));
+   float house=Mathf.SmoothStep(0,1,Mathf.Clamp01((Mathf.Max(Mathf.Abs(x+19)-10,Mathf.Abs(z-19)-8))/20));
    // Around the barn at (19,-39).
-   float st=Mathf.SmoothStep(0,1,Mathf.Clamp01((Mathf.Max(Mathf.Abs(x-19)-9,Mathf.Abs(z+39)-12))/22));
+   float barn=Mathf.SmoothStep(0,1,Mathf.Clamp01((Mathf.Max(Mathf.Abs(x-19)-9,Mathf.Abs(z+39)-12))/22));
    // Each factor is 0 inside its zone, so the product holds arenas and buildings at height 0. That
    // is why shapes placed with a fixed y such as 0.025 sit on the ground.
-   h*=fx*fz*pz*area*st;
+   h*=yard*dressageArena*jumpingArena*house*barn;
    // The indoor hall's zone around (-145,-30), with half-sizes 26×44. The hall itself is 44×76, so
    // the ground around it is also flat.
-   float mx=Mathf.SmoothStep(0,1,Mathf.Clamp01((Mathf.Max(Mathf.Abs(x+145)-26,Mathf.Abs(z+30)-44))/22));h*=mx;
+   float hall=Mathf.SmoothStep(0,1,Mathf.Clamp01((Mathf.Max(Mathf.Abs(x+145)-26,Mathf.Abs(z+30)-44))/22));h*=hall;
    // The same elliptical basin as in VenueHeight: a height of 2 for p below 0.65, blending to
    // terrain by p of 1.2.
    float p=new Vector2((x-18)/16,(z-108)/12).magnitude;
@@ -373,12 +373,12 @@ namespace Podkova{
    // at the start point, so the first gate faces away from the start.
    foreach(Transform c in courseRoot){c.gameObject.SetActive(false);Destroy(c.gameObject);}gates.Clear();tier=Mathf.Clamp(tier,0,3);var route=CourseLayouts.Route(discipline,tier,competition);CourseTime=0;Vector3 previous=StartPoint(discipline,indoor);
    for(int i=0;i<route.Length;i++){
-    Vector2 route2=route[i];
+    Vector2 point=route[i];
     // Only cross-country points within 3 units of the water centre count as the water crossing.
-    bool waterJump=discipline==1&&Vector2.Distance(route2,new Vector2(18,108))<3;
+    bool waterJump=discipline==1&&Vector2.Distance(point,new Vector2(18,108))<3;
     // Heading is horizontal, from the previous gate. If two gates coincide, Normalize leaves a
     // zero vector and the fallback points it forward.
-    Vector3 p=At(route2.x,route2.y,.07f);if(indoor)p=InHall(p,discipline);var dir=(p-previous);dir.y=0;dir.Normalize();if(dir.sqrMagnitude<.1f)dir=Vector3.forward;
+    Vector3 p=At(point.x,point.y,.07f);if(indoor)p=InHall(p,discipline);var dir=(p-previous);dir.y=0;dir.Normalize();if(dir.sqrMagnitude<.1f)dir=Vector3.forward;
     // Width is 6 for dressage, 5.2 indoors, 7.5 for jumping and 6 for cross-country, less 0.35 per
     // tier; jumping at tier 3 gives 6.45. Heights cycle 0, 0.04 and 0.08 below the course height.
     // Every non-dressage gate but the last is a jump, and only dressage's last gate is the halt.
@@ -414,13 +414,13 @@ namespace Podkova{
     Beam("Kmen",new Vector3(-g.width*.5f,g.height-.13f,0),new Vector3(g.width*.5f,g.height-.13f,0),.22f,wood,root);
     // Fillers are added only at indices 2, 4 and 5; index 2 gets foliage and the others wood.
     if(index is 2 or 4 or 5)Shape("Výplň",PrimitiveType.Cube,new Vector3(0,g.height*.42f,0),new Vector3(g.width,g.height*.82f,.6f),index==2?leaf:wood,root);
-   }else{for(int row=0;row<3;row++){float h=g.height-row*.23f;if(h<.15f)continue;for(int i=0;i<8;i++){float x=-g.width*.5f+i*g.width/8;Beam("Barevná bariéra",new Vector3(x,h,0),new Vector3(x+g.width/8,h,0),.055f,(i+row)%2==0?cream:CatalogPad(index),root);}}}
+   }else{for(int row=0;row<3;row++){float h=g.height-row*.23f;if(h<.15f)continue;for(int i=0;i<8;i++){float x=-g.width*.5f+i*g.width/8;Beam("Barevná bariéra",new Vector3(x,h,0),new Vector3(x+g.width/8,h,0),.055f,(i+row)%2==0?cream:RailMaterial(index),root);}}}
   }
   /// <summary>
   /// Index parity picks one of two colours. Each index's material is made once and reused by every
   /// rail segment of every course.
   /// </summary>
-  Material CatalogPad(int i)=>CourseMat("Bariéra"+i,i%2==0?Catalog.Hex("#31566a"):Catalog.Hex("#735143"));
+  Material RailMaterial(int i)=>CourseMat("Bariéra"+i,i%2==0?Catalog.Hex("#31566a"):Catalog.Hex("#735143"));
   /// <summary>
   /// The current gate is gold, earlier ones a faded green and later ones a faded pale tone.
   /// Dressage shows only the current gate's ring and labels. An index equal to gates.Count marks

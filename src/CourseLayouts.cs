@@ -363,10 +363,10 @@ namespace Podkova
             var renderer = go.GetComponent<ParticleSystemRenderer>(); renderer.renderMode = ParticleSystemRenderMode.Stretch; renderer.lengthScale = 9; renderer.velocityScale = .025f;
             renderer.material = new Material(Resources.Load<Shader>("RainDrop")); renderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
             // The fixed seed makes the noise identical on every run.
-            var data = new float[64000]; var smooth = 0f; var prepared = new System.Random(662);
+            var data = new float[64000]; var smooth = 0f; var rng = new System.Random(662);
             // White noise is low-passed with a .13 lerp and mixed with some raw noise. The first
             // and last 800 samples fade, so the looped clip's seam falls silent.
-            for (var i = 0; i < data.Length; i++) { var white = (float)prepared.NextDouble() * 2f - 1f; smooth = Mathf.Lerp(smooth, white, .13f); data[i] = (smooth * .6f + white * .16f) * Mathf.Min(1, i / 800f) * Mathf.Min(1, (data.Length - i) / 800f); }
+            for (var i = 0; i < data.Length; i++) { var white = (float)rng.NextDouble() * 2f - 1f; smooth = Mathf.Lerp(smooth, white, .13f); data[i] = (smooth * .6f + white * .16f) * Mathf.Min(1, i / 800f) * Mathf.Min(1, (data.Length - i) / 800f); }
             // 64000 mono samples at 16000 Hz make a 4 s loop.
             var clip = AudioClip.Create("Šum deště", data.Length, 1, 16000, false); clip.SetData(data, 0);
             // The source plays from the start at volume 0, and UpdateRain only changes the volume.

@@ -159,14 +159,14 @@ namespace Podkova
 				int miny=Mathf.Clamp(Mathf.FloorToInt(Mathf.Min(a.y,b.y,c.y)),0,Size-1),maxy=Mathf.Clamp(Mathf.CeilToInt(Mathf.Max(a.y,b.y,c.y)),0,Size-1);
 				// Twice the signed area of the UV triangle, used as the barycentric denominator;
 				// near-zero triangles are skipped so the division cannot blow up.
-				float delivery=(b.y-c.y)*(a.x-c.x)+(c.x-b.x)*(a.y-c.y);
-				if(Mathf.Abs(delivery)<0.0001f)continue;
+				float denominator=(b.y-c.y)*(a.x-c.x)+(c.x-b.x)*(a.y-c.y);
+				if(Mathf.Abs(denominator)<0.0001f)continue;
 				for(int y=miny;y<=maxy;y++)for(int x=minx;x<=maxx;x++)
 				{
 					// Barycentric weights of the pixel centre; a pixel is coat when u, v and 1-u-v
 					// are all non-negative.
-					float u=((b.y-c.y)*(x+0.5f-c.x)+(c.x-b.x)*(y+0.5f-c.y))/delivery;
-					float v=((c.y-a.y)*(x+0.5f-c.x)+(a.x-c.x)*(y+0.5f-c.y))/delivery;
+					float u=((b.y-c.y)*(x+0.5f-c.x)+(c.x-b.x)*(y+0.5f-c.y))/denominator;
+					float v=((c.y-a.y)*(x+0.5f-c.x)+(a.x-c.x)*(y+0.5f-c.y))/denominator;
 					if(u>=0&&v>=0&&u+v<=1)isCoat[y*Size+x]=true;
 				}
 			}
@@ -371,7 +371,7 @@ namespace Podkova
 			}
 			// The sole gets a MeshCollider so Pick's raycast returns hit.textureCoord in the same
 			// UV space as the mud mask.
-			var sideMesh=new Mesh();sideMesh.SetVertices(v);sideMesh.SetUVs(0,u);sideMesh.SetTriangles(tris,0);sideMesh.RecalculateNormals();var soleObject=new GameObject("Chodidlo");soleObject.transform.SetParent(root,false);soleObject.AddComponent<MeshFilter>().sharedMesh=sideMesh;soleObject.AddComponent<MeshRenderer>().sharedMaterial=sole;soleCollider=soleObject.AddComponent<MeshCollider>();soleCollider.sharedMesh=sideMesh;
+			var soleMesh=new Mesh();soleMesh.SetVertices(v);soleMesh.SetUVs(0,u);soleMesh.SetTriangles(tris,0);soleMesh.RecalculateNormals();var soleObject=new GameObject("Chodidlo");soleObject.transform.SetParent(root,false);soleObject.AddComponent<MeshFilter>().sharedMesh=soleMesh;soleObject.AddComponent<MeshRenderer>().sharedMaterial=sole;soleCollider=soleObject.AddComponent<MeshCollider>();soleCollider.sharedMesh=soleMesh;
 			// A thin connected wall and lower border. The central frog groove is not cut.
 			var outline=new List<Vector3>();for(int i=0;i<=points;i++){float angle=i*Mathf.PI*2/points;outline.Add(new Vector3(Mathf.Cos(angle)*.43f,Mathf.Sin(angle)*.56f,-.008f));}
 			// Beams along an ellipse slightly inside the sole's rim, set 0.008 behind the surface.
@@ -409,11 +409,11 @@ namespace Podkova
 			float remaining=0;foreach(var p in hoofPixels[selected])remaining+=p.a;game.careProgress=Mathf.Lerp(hoofStart,1,1-remaining/hoofInitial[selected]);
 			// The mud overlay reuses the sole mesh, pushed 0.014 along local -z, the side facing
 			// the camera.
-			hoofDirt=new Texture2D(Size,Size,TextureFormat.RGBA32,false);hoofDirt.SetPixels(hoofPixels[selected]);hoofDirt.Apply(false);var dirtMaterial=new Material(Resources.Load<Shader>("HoofMud"));dirtMaterial.name="Odstraňovaná špína";dirtMaterial.mainTexture=hoofDirt;Material material=dirtMaterial;var dirtObject=new GameObject("Hlína kolem střelky");dirtObject.transform.SetParent(root,false);dirtObject.transform.localPosition=Vector3.back*.014f;dirtObject.AddComponent<MeshFilter>().sharedMesh=sideMesh;dirtObject.AddComponent<MeshRenderer>().sharedMaterial=material;
+			hoofDirt=new Texture2D(Size,Size,TextureFormat.RGBA32,false);hoofDirt.SetPixels(hoofPixels[selected]);hoofDirt.Apply(false);var dirtMaterial=new Material(Resources.Load<Shader>("HoofMud"));dirtMaterial.name="Odstraňovaná špína";dirtMaterial.mainTexture=hoofDirt;Material material=dirtMaterial;var dirtObject=new GameObject("Hlína kolem střelky");dirtObject.transform.SetParent(root,false);dirtObject.transform.localPosition=Vector3.back*.014f;dirtObject.AddComponent<MeshFilter>().sharedMesh=soleMesh;dirtObject.AddComponent<MeshRenderer>().sharedMaterial=material;
 			// Simple held hoof tool.
 			pick=new GameObject("Kopytní háček v ruce");var wood=Mat("Rukojeť háčku",Catalog.Hex("#784f30"),.15f);Shape("Rukojeť",PrimitiveType.Capsule,new Vector3(.04f,.065f,0),new Vector3(.022f,.07f,.022f),wood,pick.transform);
 			var steel=Mat("Ocel háčku",Catalog.Hex("#939c9a"),.7f);Countryside.Beam("Dřík háčku",new Vector3(.04f,.02f,0),new Vector3(.01f,-.045f,0),.003f,steel,pick.transform);Countryside.Beam("Zahnutá špička",new Vector3(.01f,-.045f,0),Vector3.zero,.003f,steel,pick.transform);pick.SetActive(false);
-			hoofAssets.AddRange(new Object[]{wall,sole,frog,line,sideMesh,dirtMaterial,wood,steel});
+			hoofAssets.AddRange(new Object[]{wall,sole,frog,line,soleMesh,dirtMaterial,wood,steel});
 			// Layer 9 matches the light's culling mask below, so the extra light affects only the
 			// overlay and the pick.
 			foreach(var tr in hoofDetail.GetComponentsInChildren<Transform>())tr.gameObject.layer=9;foreach(var tr in pick.GetComponentsInChildren<Transform>())tr.gameObject.layer=9;
