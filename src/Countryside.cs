@@ -51,7 +51,7 @@ namespace Podkova{
    // thinner fog. Sun yaw is -38 - tier*17: -21° for the farm (tier -1) and -72° for tier 2, with
    // a lower 26° pitch only for tier 1. Skybox rotation is 65 + tier*12, so 53° on the farm and
    // 101° at tier 3. DynamicGI.UpdateEnvironment refreshes ambient lighting after these changes.
-   RenderSettings.fogColor=tier<0?new Color(.65f,.73f,.73f):new[]{Catalog.Hex("#aebfc0"),Catalog.Hex("#c5bca8"),Catalog.Hex("#b0cbd5"),Catalog.Hex("#a9b7c6")}[tier];RenderSettings.fogDensity=tier==3?.0026f:.0037f;RenderSettings.ambientSkyColor=tier==1?new Color(.76f,.67f,.55f):new Color(.65f,.72f,.81f);if(RenderSettings.sun){RenderSettings.sun.color=tier==1?new Color(1,.87f,.7f):new Color(1,.96f,.88f);RenderSettings.sun.transform.rotation=Quaternion.Euler(tier==1?26:39,(float)-38-tier*17,0);}if(RenderSettings.skybox)RenderSettings.skybox.SetFloat("_Rotation",65+tier*12);DynamicGI.UpdateEnvironment();}
+   RenderSettings.fogColor=tier<0?new Color(.65f,.73f,.73f):new[]{Catalog.Hex("#aebfc0"),Catalog.Hex("#c5bca8"),Catalog.Hex("#b0cbd5"),Catalog.Hex("#a9b7c6")}[tier];RenderSettings.fogDensity=tier==3?.0026f:.0037f;RenderSettings.ambientSkyColor=tier==1?new Color(.76f,.67f,.55f):new Color(.65f,.72f,.81f);if(RenderSettings.sun){RenderSettings.sun.color=tier==1?new Color(1,.87f,.7f):new Color(1,.96f,.88f);RenderSettings.sun.transform.rotation=Quaternion.Euler(tier==1?26:39,-38-tier*17,0);}if(RenderSettings.skybox)RenderSettings.skybox.SetFloat("_Rotation",65+tier*12);DynamicGI.UpdateEnvironment();}
   /// <summary>
   /// The arena factors are 0 inside rectangles around the arena centres (-60,-45) and (65,-35), and
   /// rise smoothly to 1 within 22 units outside them. Multiplying by both pins the arenas to height

@@ -664,9 +664,8 @@ namespace Podkova {
         if (Input.GetKeyDown(KeyCode.X)) targetSpeed = 0;
         // Driving caps the target at 8, the same cap that SetPace applies.
         if (Driving) targetSpeed = Mathf.Min(8f, targetSpeed);
-        float axis = Input.GetAxisRaw("Horizontal");
         if (Input.GetKeyDown(KeyCode.Space)) Jump();
-        Steer(axis, dt);
+        Steer(Input.GetAxisRaw("Horizontal"), dt);
       }
       // Speed eases toward the target at 2 per second when rising and 4 when falling, so going
       // from 0 to 7 takes 3.5 s. Without controls it eases to 0, at the rate chosen by comparing
