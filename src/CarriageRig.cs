@@ -257,8 +257,8 @@ namespace Podkova
             // difference, which exceeds 78° and blocks.
             if (Mathf.Abs(Mathf.DeltaAngle(rotation.eulerAngles.y, yaw)) > 78f) { BlockReason = "Zápřah je zalomený · srovnej koně s kočárem"; return false; }
             // The box has half extents 1.08 × 0.72 × 1.3, is centred 1.05 m above the ground
-            // point, turns with the carriage and tests layer mask 256, ignoring triggers.
-            int count = Physics.OverlapBoxNonAlloc(point + Vector3.up * 1.05f, new Vector3(1.08f, .72f, 1.3f), overlaps, rotation, 256, QueryTriggerInteraction.Ignore);
+            // point, turns with the carriage and tests only SolidLayer, ignoring triggers.
+            int count = Physics.OverlapBoxNonAlloc(point + Vector3.up * 1.05f, new Vector3(1.08f, .72f, 1.3f), overlaps, rotation, 1 << Countryside.SolidLayer, QueryTriggerInteraction.Ignore);
             if (count > 0) { BlockReason = "Kočár potřebuje více místa"; return false; }
             // Consecutive samples of each shaft are joined by capsules of 6 cm radius, on the same
             // curve that is rendered.
@@ -268,7 +268,7 @@ namespace Podkova
                 for (int i = 1; i < 9; i++)
                 {
                     var current = ShaftPoint(side, i, animal, yaw, point, rotation);
-                    if (Physics.CheckCapsule(previousPoint, current, .06f, 256, QueryTriggerInteraction.Ignore)) { BlockReason = "Oj narazila na překážku"; return false; }
+                    if (Physics.CheckCapsule(previousPoint, current, .06f, 1 << Countryside.SolidLayer, QueryTriggerInteraction.Ignore)) { BlockReason = "Oj narazila na překážku"; return false; }
                     previousPoint = current;
                 }
             }

@@ -749,9 +749,9 @@ namespace Podkova {
         float distance = motion.magnitude; Vector3 direction = motion / distance;
         // The capsule starts above the ground, so small objects are ignored; it rises with the jump.
         Vector3 bottom = position + Vector3.up * (jumpHeight + .44f), top = position + Vector3.up * (jumpHeight + 1.48f);
-        // Layer mask 256 tests only layer 8, and triggers are ignored. The cast reaches .025 past
+        // The mask tests only SolidLayer, and triggers are ignored. The cast reaches .025 past
         // the move, so the horse stops that far short of a surface.
-        if (!Physics.CapsuleCast(bottom, top, .42f, direction, out RaycastHit hit, distance + .025f, 256, QueryTriggerInteraction.Ignore)) { position += motion; break; }
+        if (!Physics.CapsuleCast(bottom, top, .42f, direction, out RaycastHit hit, distance + .025f, 1 << Countryside.SolidLayer, QueryTriggerInteraction.Ignore)) { position += motion; break; }
         float allowed = Mathf.Max(0, hit.distance - .025f);
         position += direction * allowed;
         // The leftover distance is projected onto the hit surface and flattened, so the next pass

@@ -285,11 +285,11 @@ namespace Podkova
 			if(hoof&&Frog(uv))return 0;
 			// radius is in UV units and is turned into a pixel radius r; the patch is clamped to
 			// the texture edges.
-			int cx=Mathf.RoundToInt(uv.x*255),cy=Mathf.RoundToInt(uv.y*255),r=Mathf.CeilToInt(radius*Size);float removed=0;
-			for(int y=Mathf.Max(0,cy-r);y<=Mathf.Min(255,cy+r);y++)for(int x=Mathf.Max(0,cx-r);x<=Mathf.Min(255,cx+r);x++)
+			int cx=Mathf.RoundToInt(uv.x*(Size-1)),cy=Mathf.RoundToInt(uv.y*(Size-1)),r=Mathf.CeilToInt(radius*Size);float removed=0;
+			for(int y=Mathf.Max(0,cy-r);y<=Mathf.Min(Size-1,cy+r);y++)for(int x=Mathf.Max(0,cx-r);x<=Mathf.Min(Size-1,cx+r);x++)
 			{
 				float distance=Vector2.Distance(new Vector2(x,y),new Vector2(cx,cy))/r;if(distance>1)continue;
-				if(hoof&&Frog(new Vector2(x/256f,y/256f)))continue;
+				if(hoof&&Frog(new Vector2(x/(float)Size,y/(float)Size)))continue;
 				int i=y*Size+x;Color c=pixels[i];
 				float amount=Mathf.Min(hoof?c.a:c.r,(1-distance*distance)*strength);
 				removed+=amount;pixels[i]=hoof?new Color(c.r,c.g,c.b,c.a-amount):new Color(c.r-amount,c.g-amount,c.b-amount,1);
@@ -403,7 +403,7 @@ namespace Podkova
 			// 1-hooves/110, so even a profile at 100 starts with about 9% of full mud. The noise
 			// offset by selected*7 gives each hoof a different pattern, and Max(1,...) keeps the
 			// later division non-zero.
-			if(hoofPixels[selected]==null){hoofPixels[selected]=new Color[Size*Size];float left=0;for(int y=0;y<Size;y++)for(int x=0;x<Size;x++){Vector2 uv=new Vector2(x/255f,y/255f);float a=(uv.x-.5f)*2,b=(uv.y-.5f)*2;float d=Mathf.PerlinNoise(x*.08f+selected*7,y*.08f+13);float mud=a*a+b*b<.76f&&!Frog(uv)?Mathf.Clamp01((d-.25f)*2.5f)*(1-game.profile.hooves/110):0;hoofPixels[selected][y*Size+x]=new Color(.19f+d*.07f,.13f+d*.045f,.065f+d*.025f,mud);left+=mud;}hoofInitial[selected]=Mathf.Max(1,left);}
+			if(hoofPixels[selected]==null){hoofPixels[selected]=new Color[Size*Size];float left=0;for(int y=0;y<Size;y++)for(int x=0;x<Size;x++){Vector2 uv=new Vector2(x/(Size-1f),y/(Size-1f));float a=(uv.x-.5f)*2,b=(uv.y-.5f)*2;float d=Mathf.PerlinNoise(x*.08f+selected*7,y*.08f+13);float mud=a*a+b*b<.76f&&!Frog(uv)?Mathf.Clamp01((d-.25f)*2.5f)*(1-game.profile.hooves/110):0;hoofPixels[selected][y*Size+x]=new Color(.19f+d*.07f,.13f+d*.045f,.065f+d*.025f,mud);left+=mud;}hoofInitial[selected]=Mathf.Max(1,left);}
 			// Progress starts from the stored mask, so returning to a half-cleaned hoof shows its
 			// earlier progress.
 			float remaining=0;foreach(var p in hoofPixels[selected])remaining+=p.a;game.careProgress=Mathf.Lerp(hoofStart,1,1-remaining/hoofInitial[selected]);

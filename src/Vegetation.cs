@@ -110,7 +110,7 @@ namespace Podkova {
    Material canopy=variant==3?pine:leaves;if(tier==1&&variant!=3){if(!seasonal[1])seasonal[1]=new Material(leaves){color=new Color(1.35f,.71f,.29f)};canopy=seasonal[1];}
    GameObject branches=Draw("Kmen a větve",trunks[variant],bark,tree);GameObject foliage=Draw("Jednotlivé listy",crowns[variant],canopy,tree);
    var lod=tree.gameObject.AddComponent<LODGroup>();lod.SetLODs(new[]{new LOD(.018f,new[]{branches.GetComponent<Renderer>(),foliage.GetComponent<Renderer>()})});lod.RecalculateBounds();
-   tree.gameObject.layer=8;var collider=tree.gameObject.AddComponent<CapsuleCollider>();collider.center=Vector3.up*2;collider.radius=.25f;collider.height=4;
+   tree.gameObject.layer=Countryside.SolidLayer;var collider=tree.gameObject.AddComponent<CapsuleCollider>();collider.center=Vector3.up*2;collider.radius=.25f;collider.height=4;
   }
   /// <summary>
   /// A negative tier keeps the venue's building, course and arena rectangles and the cross-country
