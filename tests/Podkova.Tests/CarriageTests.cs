@@ -1,5 +1,5 @@
 /*
- * Job 9: the carriage drive from the player, then the tour's stops and the poses the hitch refuses.
+ * The carriage drive from the player, then the tour's stops and the poses the hitch refuses.
  */
 using UnityEngine;
 using Xunit;

@@ -1,6 +1,6 @@
 /*
- * Jobs 2, 3, 4, 5, 10, 13 and 14: the menus, the horse, rider, stable and settings pages, the
- * screen keys and the camera, each played through the player's commands.
+ * The menus, the horse, rider, stable and settings pages, the screen keys and the camera, each
+ * played through the player's commands.
  */
 using System.IO;
 using UnityEngine;

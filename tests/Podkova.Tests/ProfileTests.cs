@@ -1,6 +1,6 @@
 /*
- * Jobs 12 and 16: the profile kept between runs, and the rules it rests on (Parse, Normalize, the
- * transient profile, ImportProfile as a browser page calls it).
+ * The profile kept between runs, and the rules it rests on (Parse, Normalize, the transient
+ * profile, ImportProfile as a browser page calls it).
  */
 using System.Collections.Generic;
 using System.IO;

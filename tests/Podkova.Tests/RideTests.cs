@@ -1,6 +1,6 @@
 /*
- * Jobs 6, 7 and 8: a training lesson ridden with the keys, the dressage briefing and first target,
- * an event through its three phases, the pause menu, and a fence that stops the horse.
+ * A training lesson ridden with the keys, the dressage briefing and first target, an event through
+ * its three phases, the pause menu, and a fence that stops the horse.
  */
 using UnityEngine;
 using Xunit;

@@ -1,5 +1,5 @@
 /*
- * Job 1: the game starts through its own start and shows the home page.
+ * The game starts through its own start and shows the home page.
  */
 using Xunit;
 

@@ -1,6 +1,6 @@
 /*
- * Jobs 11 and 15: the day clock and the weather as the game runs, the rules they rest on, and the
- * verification runs started from the player with a --verify argument.
+ * The day clock and the weather as the game runs, the rules they rest on, and the verification runs
+ * started from the player with a --verify argument.
  */
 using System;
 using System.Diagnostics;
